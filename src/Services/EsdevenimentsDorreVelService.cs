@@ -3,55 +3,6 @@ using ZenriNex.Models;
 
 namespace ZenriNex.Services;
 
-/// <summary>
-/// Only the first four members have fixed numbers; inserting a member among the later ones changes
-/// the numbers after it.
-/// </summary>
-public enum EsdevenimentDorreVel
-{
-    IniciPartit = 0,
-    FinalSet = 1,
-    FinalPartit = 2,
-
-    ExportarResumPartit = 3,
-
-    TempsMortLocal,
-    TempsMortVisitant,
-
-    SetPointLocal,
-    SetPointVisitant,
-
-    MatchPointLocal,
-    MatchPointVisitant,
-
-    SetGuanyatLocal,
-    SetGuanyatVisitant,
-
-    PartitGuanyatLocal,
-    PartitGuanyatVisitant,
-
-    CanviSimpleLocal,
-    CanviDobleLocal,
-
-    CanviSimpleVisitant,
-    CanviDobleVisitant,
-
-    ErrorServeiLocal,
-    ErrorServeiVisitant,
-
-    ReassignacioLliure,
-
-    CanviCampPlatja,
-
-    MillorJugada,
-
-    PuntMurri,
-
-    MomentClau,
-
-    Darrers10Punts,
-}
-
 public sealed class ContextEsdevenimentDorreVel
 {
     public int IdPartit { get; set; }

@@ -1,0 +1,43 @@
+using ZenriNex.Components;
+using ZenriNex.Services;
+
+var builder = WebApplication.CreateBuilder(args);
+
+// Settings, data and exports live under one root folder, given at start as CarpetaDorreVel
+// (command line or environment), so each run can keep everything in a folder of its own.
+var carpetaDorreVel = builder.Configuration["CarpetaDorreVel"];
+if (!string.IsNullOrWhiteSpace(carpetaDorreVel))
+    ConfiguracioCentralService.CarpetaArrel = Path.GetFullPath(carpetaDorreVel);
+
+// Serves the framework's and the build's static files when run from the build output, in any environment.
+builder.WebHost.UseStaticWebAssets();
+
+var configuracioCentral = new ConfiguracioCentralService();
+
+// Remote devices open http://IpPcPrincipal:PortServidorDorreVel, so without --urls the server
+// listens on every interface at that port.
+if (string.IsNullOrWhiteSpace(builder.Configuration["urls"]))
+    builder.WebHost.UseUrls($"http://0.0.0.0:{configuracioCentral.PortServidorDorreVel}");
+
+builder.Services.AddSingleton(configuracioCentral);
+builder.Services.AddSingleton<PerfilDorreVelService>();
+builder.Services.AddSingleton<SessioRemotaService>();
+builder.Services.AddSingleton<CompanionService>();
+builder.Services.AddSingleton<EsdevenimentsDorreVelService>();
+builder.Services.AddSingleton<ObsService>();
+builder.Services.AddScoped<DispositiuClientService>();
+builder.Services.AddScoped<SessioRemotaClientService>();
+builder.Services.AddHttpContextAccessor();
+builder.Services.AddHttpClient();
+builder.Services.AddRazorComponents().AddInteractiveServerComponents();
+
+var app = builder.Build();
+
+app.UseExceptionHandler("/Error", createScopeForErrors: true);
+app.UseAntiforgery();
+
+app.MapStaticAssets();
+app.MapGet("/health", () => "DorreVel OK");
+app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
+
+app.Run();
