@@ -1,3 +1,4 @@
+using Microsoft.Extensions.FileProviders;
 using ZenriNex.Components;
 using ZenriNex.Services;
 
@@ -25,6 +26,8 @@ builder.Services.AddSingleton<SessioRemotaService>();
 builder.Services.AddSingleton<CompanionService>();
 builder.Services.AddSingleton<EsdevenimentsDorreVelService>();
 builder.Services.AddSingleton<ObsService>();
+builder.Services.AddSingleton<DadesDorreVelService>();
+builder.Services.AddSingleton<DadesPlatjaService>();
 builder.Services.AddScoped<DispositiuClientService>();
 builder.Services.AddScoped<SessioRemotaClientService>();
 builder.Services.AddHttpContextAccessor();
@@ -37,7 +40,15 @@ app.UseExceptionHandler("/Error", createScopeForErrors: true);
 app.UseAntiforgery();
 
 app.MapStaticAssets();
+ServirCarpeta(configuracioCentral.Actual.CarpetaLogos, "/logos");
 app.MapGet("/health", () => "DorreVel OK");
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
 
 app.Run();
+
+// Serves a folder of the settings (crests, generated files) at a fixed address.
+void ServirCarpeta(string carpeta, string ruta)
+{
+    Directory.CreateDirectory(carpeta);
+    app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(carpeta), RequestPath = ruta });
+}
