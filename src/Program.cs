@@ -8,12 +8,12 @@ var builder = WebApplication.CreateBuilder(args);
 // (command line or environment), so each run can keep everything in a folder of its own.
 var carpetaDorreVel = builder.Configuration["CarpetaDorreVel"];
 if (!string.IsNullOrWhiteSpace(carpetaDorreVel))
-    ConfiguracioCentralService.CarpetaArrel = Path.GetFullPath(carpetaDorreVel);
+    ConfiguracioCentralService.CarpetaArrel = carpetaDorreVel = Path.GetFullPath(carpetaDorreVel);
 
 // Serves the framework's and the build's static files when run from the build output, in any environment.
 builder.WebHost.UseStaticWebAssets();
 
-var configuracioCentral = new ConfiguracioCentralService();
+var configuracioCentral = new ConfiguracioCentralService(carpetaDorreVel);
 
 // Remote devices open http://IpPcPrincipal:PortServidorDorreVel, so without --urls the server
 // listens on every interface at that port.

@@ -110,13 +110,15 @@ public sealed class DadesDorreVelService(ConfiguracioCentralService configuracio
         }
     }
 
-    public Partit? BuscarPartitPerId(int id) => Llegir<Partit>(configuracioCentral, FitxerPartits).FirstOrDefault(p => p.Id == id);
+    public List<Partit> CarregarPartits() => Llegir<Partit>(configuracioCentral, FitxerPartits);
+
+    public Partit? BuscarPartitPerId(int id) => CarregarPartits().FirstOrDefault(p => p.Id == id);
 
     public void GuardarPartit(Partit partit)
     {
         lock (Bloqueig)
         {
-            var partits = Llegir<Partit>(configuracioCentral, FitxerPartits);
+            var partits = CarregarPartits();
             if (partit.Id <= 0 || partits.All(p => p.Id != partit.Id))
                 ComprovarPlacaDemo(configuracioCentral, FitxerPartits, FitxerPartitsPlatja, MaximPartitsDemo, "partit");
             if (partit.Id <= 0)
@@ -124,6 +126,16 @@ public sealed class DadesDorreVelService(ConfiguracioCentralService configuracio
             partits.RemoveAll(p => p.Id == partit.Id);
             partits.Add(partit);
             Escriure(configuracioCentral, FitxerPartits, partits.OrderBy(p => p.Id).ToList());
+        }
+    }
+
+    public void EsborrarPartit(int id)
+    {
+        lock (Bloqueig)
+        {
+            var partits = CarregarPartits();
+            partits.RemoveAll(p => p.Id == id);
+            Escriure(configuracioCentral, FitxerPartits, partits);
         }
     }
 
