@@ -190,6 +190,11 @@ namespace ZenriNex.Components.Pages
                 var equip =
                     CopiarEquip(Resultat.Equip);
 
+                // A confirmed replacement keeps the matched team's code, so the save replaces it
+                // instead of adding a second team under a newly generated code.
+                if (EquipExistent != null)
+                    equip.CodiEquip = EquipExistent.CodiEquip;
+
                 // L’escut encara no es copia automàticament.
                 equip.RutaEscut = "";
 
