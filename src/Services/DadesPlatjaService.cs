@@ -40,6 +40,47 @@ public sealed class DadesPlatjaService(ConfiguracioCentralService configuracioCe
 
     public List<EquipPlatja> CarregarEquips() => Llegir<EquipPlatja>(configuracioCentral, FitxerEquipsPlatja);
 
+    /// <summary>
+    /// A new team (Id 0 or below) gets the next Id and counts against the DEMO limit; a blank code
+    /// is generated.
+    /// </summary>
+    public void GuardarEquip(EquipPlatja equip)
+    {
+        lock (Bloqueig)
+        {
+            var equips = CarregarEquips();
+            if (equip.Id <= 0 || equips.All(e => e.Id != equip.Id))
+                ComprovarPlacaDemo(configuracioCentral, FitxerEquips, FitxerEquipsPlatja, MaximEquipsDemo, "equips");
+            if (equip.Id <= 0)
+                equip.Id = equips.Select(e => e.Id).DefaultIfEmpty(0).Max() + 1;
+            if (string.IsNullOrWhiteSpace(equip.CodiEquip))
+                equip.CodiEquip = GenerarCodiEquip(equips);
+            equips.RemoveAll(e => e.Id == equip.Id);
+            equips.Add(equip);
+            Escriure(configuracioCentral, FitxerEquipsPlatja, equips.OrderBy(e => e.Id).ToList());
+        }
+    }
+
+    public void EsborrarEquip(int id)
+    {
+        lock (Bloqueig)
+        {
+            var equips = CarregarEquips();
+            equips.RemoveAll(e => e.Id == id);
+            Escriure(configuracioCentral, FitxerEquipsPlatja, equips);
+        }
+    }
+
+    /// <summary>"PLATJA001", "PLATJA002"...: the first number no beach team's code uses.</summary>
+    private static string GenerarCodiEquip(List<EquipPlatja> equips)
+    {
+        var codisUsats = equips.Select(e => e.CodiEquip).ToHashSet(StringComparer.OrdinalIgnoreCase);
+        int n = 1;
+        while (codisUsats.Contains($"PLATJA{n:000}"))
+            n++;
+        return $"PLATJA{n:000}";
+    }
+
     public EquipPlatja? BuscarEquip(string codi, string nom)
     {
         var equips = CarregarEquips();
