@@ -781,7 +781,7 @@ namespace ZenriNex.Components.Pages
         //  ESTILS
         // =========================
 
-        private const string EstilsPagina =
+        internal const string EstilsPagina =
             """
             <style>
                 :root {
