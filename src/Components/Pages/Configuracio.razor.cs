@@ -33,6 +33,282 @@ namespace ZenriNex.Components.Pages
     [Route("/configuracio")]
     public partial class Configuracio : ComponentBase
     {
+        /// <summary>
+        /// Name of the manifest entry written into each season zip beside the archived files.
+        /// </summary>
+        internal const string NomManifestArxiu = "manifest_arxiu.json";
+
+        /// <summary>
+        /// The three folders an archived season holds; a season folder with all three counts as
+        /// complete, and one with its zip beside it as closed.
+        /// </summary>
+        private static readonly string[] SubcarpetesArxiu = ["Dades", "Exports", "Logos"];
+
+        private static readonly JsonSerializerOptions OpcionsJson = new() { PropertyNameCaseInsensitive = true, WriteIndented = true };
+
+        /// <summary>
+        /// Every action id with its label and the tab that lists it; the default map places them in
+        /// this order on page 1, eight buttons a row.
+        /// </summary>
+        private static readonly (string Id, string Nom, PestanyaConfiguracio Disciplina)[] AccionsPerDefecte =
+        [
+            (AccionsCompanionDorreVel.IniciPartit, "Inici de partit", PestanyaConfiguracio.Comuna),
+            (AccionsCompanionDorreVel.FinalSet, "Final de set", PestanyaConfiguracio.Comuna),
+            (AccionsCompanionDorreVel.FinalPartit, "Final de partit", PestanyaConfiguracio.Comuna),
+            (AccionsCompanionDorreVel.ExportarResumPartit, "Exportació del resum", PestanyaConfiguracio.Comuna),
+            (AccionsCompanionDorreVel.TempsMortLocal, "Temps mort local", PestanyaConfiguracio.Comuna),
+            (AccionsCompanionDorreVel.TempsMortVisitant, "Temps mort visitant", PestanyaConfiguracio.Comuna),
+            (AccionsCompanionDorreVel.SetPointLocal, "Set point local", PestanyaConfiguracio.Comuna),
+            (AccionsCompanionDorreVel.SetPointVisitant, "Set point visitant", PestanyaConfiguracio.Comuna),
+            (AccionsCompanionDorreVel.MatchPointLocal, "Match point local", PestanyaConfiguracio.Comuna),
+            (AccionsCompanionDorreVel.MatchPointVisitant, "Match point visitant", PestanyaConfiguracio.Comuna),
+            (AccionsCompanionDorreVel.SetGuanyatLocal, "Set guanyat local", PestanyaConfiguracio.Comuna),
+            (AccionsCompanionDorreVel.SetGuanyatVisitant, "Set guanyat visitant", PestanyaConfiguracio.Comuna),
+            (AccionsCompanionDorreVel.PartitGuanyatLocal, "Partit guanyat local", PestanyaConfiguracio.Comuna),
+            (AccionsCompanionDorreVel.PartitGuanyatVisitant, "Partit guanyat visitant", PestanyaConfiguracio.Comuna),
+            (AccionsCompanionDorreVel.CanviSimpleLocal, "Canvi simple local", PestanyaConfiguracio.Pista),
+            (AccionsCompanionDorreVel.CanviDobleLocal, "Canvi doble local", PestanyaConfiguracio.Pista),
+            (AccionsCompanionDorreVel.CanviSimpleVisitant, "Canvi simple visitant", PestanyaConfiguracio.Pista),
+            (AccionsCompanionDorreVel.CanviDobleVisitant, "Canvi doble visitant", PestanyaConfiguracio.Pista),
+            (AccionsCompanionDorreVel.ErrorServeiLocal, "Error de servei local", PestanyaConfiguracio.Comuna),
+            (AccionsCompanionDorreVel.ErrorServeiVisitant, "Error de servei visitant", PestanyaConfiguracio.Comuna),
+            (AccionsCompanionDorreVel.ReassignacioLliure, "Reassignació de lliure", PestanyaConfiguracio.Pista),
+            (AccionsCompanionDorreVel.CanviCampPlatja, "Canvi de camp de platja", PestanyaConfiguracio.Platja),
+            (AccionsCompanionDorreVel.MillorJugada, "Millor jugada", PestanyaConfiguracio.Comuna),
+            (AccionsCompanionDorreVel.PuntMurri, "Punt murri", PestanyaConfiguracio.Comuna),
+            (AccionsCompanionDorreVel.MomentClau, "Moment clau", PestanyaConfiguracio.Comuna),
+            (AccionsCompanionDorreVel.Darrers10Punts, "Darrers 10 punts", PestanyaConfiguracio.Comuna),
+        ];
+
+        [Inject] private ConfiguracioCentralService ConfiguracioCentral { get; set; }
+        [Inject] private DispositiuClientService DispositiuClient { get; set; }
+        [Inject] private PerfilDorreVelService PerfilService { get; set; }
+
+        [Parameter, SupplyParameterFromQuery(Name = "perfil")]
+        public string? Perfil { get; set; }
+
+        [Parameter, SupplyParameterFromQuery(Name = "seccio")]
+        public string? Seccio { get; set; }
+
+        private ConfiguracioDorreVelData Dades = new();
+        private PestanyaConfiguracio PestanyaActiva = PestanyaConfiguracio.Comuna;
+        private List<TemporadaDetectada> Temporades = new();
+        private ResultatArxiuTemporada? DarrerArxiu;
+        private string Missatge = "";
+
+        private bool AccesConfiguracioAutoritzat =>
+            DispositiuClient.EsPcPrincipal &&
+            PerfilService.PotEntrarConfiguracio(PerfilService.ObtenirPerfil(Perfil));
+
+        private IEnumerable<CompanionActionMapping> AccionsPestanya =>
+            Dades.MapaAccionsCompanion.Where(a => a.Disciplina == PestanyaActiva.ToString());
+
+        protected override void OnInitialized()
+        {
+            if (!AccesConfiguracioAutoritzat)
+                return;
+
+            try
+            {
+                Dades = LlegirConfiguracio(ConfiguracioCentral.RutaFitxerConfiguracio);
+            }
+            catch (JsonException ex)
+            {
+                Missatge = "El fitxer de configuració no es pot llegir; es mostren els valors per defecte. " + ex.Message;
+            }
+
+            Temporades = DetectarTemporades(Dades);
+        }
+
+        protected override void OnParametersSet()
+        {
+            PestanyaActiva = (Seccio ?? "").Trim().ToLowerInvariant() switch
+            {
+                "pista" => PestanyaConfiguracio.Pista,
+                "platja" => PestanyaConfiguracio.Platja,
+                _ => PestanyaConfiguracio.Comuna
+            };
+        }
+
+        private void Guardar()
+        {
+            if (!AccesConfiguracioAutoritzat)
+                return;
+
+            try
+            {
+                DesarConfiguracio(Dades, ConfiguracioCentral);
+                Temporades = DetectarTemporades(Dades);
+                Missatge = $"Configuració desada a {ConfiguracioCentral.RutaFitxerConfiguracio}.";
+            }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+            {
+                Missatge = "No s'ha pogut desar la configuració: " + ex.Message;
+            }
+        }
+
+        private void Arxivar()
+        {
+            if (!AccesConfiguracioAutoritzat)
+                return;
+
+            if (string.IsNullOrWhiteSpace(Dades.TemporadaActiva))
+            {
+                Missatge = "Cal indicar la temporada activa.";
+                return;
+            }
+
+            try
+            {
+                DarrerArxiu = ArxivarTemporada(Dades);
+                Temporades = DetectarTemporades(Dades);
+                Missatge = $"Temporada {Dades.TemporadaActiva} arxivada.";
+            }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+            {
+                Missatge = "No s'ha pogut arxivar la temporada: " + ex.Message;
+            }
+        }
+
+        internal static List<CompanionActionMapping> CrearMapaAccionsPerDefecte()
+        {
+            return AccionsPerDefecte
+                .Select((accio, i) => new CompanionActionMapping
+                {
+                    Id = accio.Id,
+                    Nom = accio.Nom,
+                    Disciplina = accio.Disciplina.ToString(),
+                    Pagina = 1,
+                    Fila = i / 8,
+                    Columna = i % 8,
+                    Actiu = true
+                })
+                .ToList();
+        }
+
+        /// <summary>
+        /// A missing file gives the defaults; what the file leaves out keeps its default too.
+        /// </summary>
+        internal static ConfiguracioDorreVelData LlegirConfiguracio(string ruta)
+        {
+            if (!File.Exists(ruta))
+                return new ConfiguracioDorreVelData();
+
+            return JsonSerializer.Deserialize<ConfiguracioDorreVelData>(File.ReadAllText(ruta), OpcionsJson) ?? new ConfiguracioDorreVelData();
+        }
+
+        /// <summary>
+        /// Writes the settings file that ConfiguracioCentralService, CompanionService and the
+        /// diagnostic read, then makes the central service read it again.
+        /// </summary>
+        internal static void DesarConfiguracio(ConfiguracioDorreVelData dades, ConfiguracioCentralService central)
+        {
+            dades.UltimaModificacio = DateTime.Now;
+            Directory.CreateDirectory(Path.GetDirectoryName(central.RutaFitxerConfiguracio));
+            File.WriteAllText(central.RutaFitxerConfiguracio, JsonSerializer.Serialize(dades, OpcionsJson));
+            central.Recarregar();
+        }
+
+        internal static List<TemporadaDetectada> DetectarTemporades(ConfiguracioDorreVelData dades)
+        {
+            if (!Directory.Exists(dades.CarpetaTemporades))
+                return new List<TemporadaDetectada>();
+
+            return Directory.GetDirectories(dades.CarpetaTemporades)
+                .Select(ruta => new TemporadaDetectada
+                {
+                    Nom = Path.GetFileName(ruta),
+                    Ruta = ruta,
+                    EstructuraCompleta = SubcarpetesArxiu.All(s => Directory.Exists(Path.Combine(ruta, s))),
+                    EsActiva = Path.GetFileName(ruta) == dades.TemporadaActiva.Trim(),
+                    Tancada = File.Exists(ruta + ".zip")
+                })
+                .OrderBy(t => t.Nom)
+                .ToList();
+        }
+
+        /// <summary>
+        /// Copies the data, exports and logos folders into the active season's folder, then writes
+        /// the season's zip beside it with every copied file and the manifest describing them.
+        /// </summary>
+        internal static ResultatArxiuTemporada ArxivarTemporada(ConfiguracioDorreVelData dades)
+        {
+            var carpeta = Path.Combine(dades.CarpetaTemporades, dades.TemporadaActiva.Trim());
+            CopiarCarpeta(dades.CarpetaDades, Path.Combine(carpeta, SubcarpetesArxiu[0]));
+            CopiarCarpeta(dades.CarpetaExports, Path.Combine(carpeta, SubcarpetesArxiu[1]));
+            CopiarCarpeta(dades.CarpetaLogos, Path.Combine(carpeta, SubcarpetesArxiu[2]));
+
+            var manifest = new ManifestArxiuTemporada
+            {
+                VersioManifest = 1,
+                CreatEl = DateTime.UtcNow,
+                Temporada = dades.TemporadaActiva.Trim(),
+                CarpetaDadesOrigen = dades.CarpetaDades,
+                CarpetaExportsOrigen = dades.CarpetaExports,
+                CarpetaLogosOrigen = dades.CarpetaLogos
+            };
+
+            foreach (var fitxer in Directory.GetFiles(carpeta, "*", SearchOption.AllDirectories).Order())
+            {
+                var info = new FileInfo(fitxer);
+                manifest.Fitxers.Add(new EntradaManifestArxiu
+                {
+                    RutaRelativa = Path.GetRelativePath(carpeta, fitxer).Replace('\\', '/'),
+                    MidaBytes = info.Length,
+                    Sha256 = CalcularSha256(fitxer),
+                    ModificatUtc = info.LastWriteTimeUtc
+                });
+            }
+
+            manifest.TotalFitxers = manifest.Fitxers.Count;
+            manifest.TotalBytes = manifest.Fitxers.Sum(f => f.MidaBytes);
+
+            var rutaZip = carpeta + ".zip";
+            File.Delete(rutaZip);
+
+            using (var zip = ZipFile.Open(rutaZip, ZipArchiveMode.Create))
+            {
+                foreach (var entrada in manifest.Fitxers)
+                    zip.CreateEntryFromFile(Path.Combine(carpeta, entrada.RutaRelativa), entrada.RutaRelativa);
+
+                using var escriptor = new StreamWriter(zip.CreateEntry(NomManifestArxiu).Open());
+                escriptor.Write(JsonSerializer.Serialize(manifest, OpcionsJson));
+            }
+
+            using var zipLlegit = ZipFile.OpenRead(rutaZip);
+
+            return new ResultatArxiuTemporada
+            {
+                RutaCarpeta = carpeta,
+                RutaZip = rutaZip,
+                TotalFitxers = manifest.TotalFitxers,
+                TotalBytes = manifest.TotalBytes,
+                HashZip = CalcularSha256(rutaZip),
+                TotalEntradesZip = zipLlegit.Entries.Count
+            };
+        }
+
+        private static void CopiarCarpeta(string origen, string desti)
+        {
+            Directory.CreateDirectory(desti);
+
+            if (!Directory.Exists(origen))
+                return;
+
+            foreach (var fitxer in Directory.GetFiles(origen, "*", SearchOption.AllDirectories))
+            {
+                var copia = Path.Combine(desti, Path.GetRelativePath(origen, fitxer));
+                Directory.CreateDirectory(Path.GetDirectoryName(copia));
+                File.Copy(fitxer, copia, true);
+            }
+        }
+
+        private static string CalcularSha256(string ruta)
+        {
+            using var fitxer = File.OpenRead(ruta);
+            return Convert.ToHexStringLower(SHA256.HashData(fitxer));
+        }
+
         private enum PestanyaConfiguracio
         {
             Comuna,
@@ -40,7 +316,7 @@ namespace ZenriNex.Components.Pages
             Platja
         }
 
-        private sealed class ConfiguracioDorreVelData
+        internal sealed class ConfiguracioDorreVelData
         {
             /// <summary>
             /// Folder defaults come from ConfiguracioCentralService so this page and the central
@@ -57,6 +333,7 @@ namespace ZenriNex.Components.Pages
             /// </summary>
             public string IpPcPrincipal { get; set; } = "192.168.88.10";
             public int PortServidorDorreVel { get; set; } = 5116;
+            public bool CompanionActivat { get; set; }
             public string IpCompanion { get; set; } = "192.168.1.36";
             public int PortCompanion { get; set; } = 8000;
             public string UrlFormulariDadesClubs { get; set; } = "";
@@ -85,7 +362,7 @@ namespace ZenriNex.Components.Pages
         /// Result of archiving one season, covering both the copied folder and the zip built from
         /// it.
         /// </summary>
-        private sealed class ResultatArxiuTemporada
+        internal sealed class ResultatArxiuTemporada
         {
             public string RutaCarpeta { get; set; } = "";
             public string RutaZip { get; set; } = "";
@@ -104,7 +381,7 @@ namespace ZenriNex.Components.Pages
         /// modification time, so the archive can be compared file by file against the folders it
         /// came from.
         /// </summary>
-        private sealed class ManifestArxiuTemporada
+        internal sealed class ManifestArxiuTemporada
         {
             public int VersioManifest { get; set; }
             public DateTime CreatEl { get; set; }
@@ -121,7 +398,7 @@ namespace ZenriNex.Components.Pages
             public List<EntradaManifestArxiu> Fitxers { get; set; } = new List<EntradaManifestArxiu>();
         }
 
-        private sealed class EntradaManifestArxiu
+        internal sealed class EntradaManifestArxiu
         {
             public string RutaRelativa { get; set; } = "";
             public long MidaBytes { get; set; }
@@ -132,7 +409,7 @@ namespace ZenriNex.Components.Pages
             public DateTime ModificatUtc { get; set; }
         }
 
-        private sealed class TemporadaDetectada
+        internal sealed class TemporadaDetectada
         {
             public string Nom { get; set; } = "";
             public string Ruta { get; set; } = "";
@@ -148,7 +425,7 @@ namespace ZenriNex.Components.Pages
         /// <summary>
         /// Places one action on a deck button by page, row and column.
         /// </summary>
-        private sealed class CompanionActionMapping
+        internal sealed class CompanionActionMapping
         {
             public string Id { get; set; } = "";
             public string Nom { get; set; } = "";
