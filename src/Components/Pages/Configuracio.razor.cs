@@ -44,7 +44,7 @@ namespace ZenriNex.Components.Pages
         /// </summary>
         private static readonly string[] SubcarpetesArxiu = ["Dades", "Exports", "Logos"];
 
-        private static readonly JsonSerializerOptions OpcionsJson = new() { PropertyNameCaseInsensitive = true, WriteIndented = true };
+        private static readonly JsonSerializerOptions OpcionsJson = new() { PropertyNameCaseInsensitive = true, WriteIndented = true, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
         /// <summary>
         /// Every action id with its label and the tab that lists it; the default map places them in
