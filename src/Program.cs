@@ -28,6 +28,7 @@ builder.Services.AddSingleton<EsdevenimentsDorreVelService>();
 builder.Services.AddSingleton<ObsService>();
 builder.Services.AddSingleton<DadesDorreVelService>();
 builder.Services.AddSingleton<DadesPlatjaService>();
+builder.Services.AddSingleton<PresentacioPdfService>();
 builder.Services.AddScoped<DispositiuClientService>();
 builder.Services.AddScoped<SessioRemotaClientService>();
 builder.Services.AddHttpContextAccessor();
@@ -41,6 +42,7 @@ app.UseAntiforgery();
 
 app.MapStaticAssets();
 ServirCarpeta(configuracioCentral.Actual.CarpetaLogos, "/logos");
+ServirCarpeta(app.Services.GetRequiredService<PresentacioPdfService>().CarpetaPresentacions, "/presentacions");
 app.MapGet("/health", () => "DorreVel OK");
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
 
