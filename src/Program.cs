@@ -29,6 +29,7 @@ builder.Services.AddSingleton<ObsService>();
 builder.Services.AddSingleton<DadesDorreVelService>();
 builder.Services.AddSingleton<DadesPlatjaService>();
 builder.Services.AddSingleton<ImportacioEquipEsVoleyService>();
+builder.Services.AddSingleton<PresentacioPdfService>();
 builder.Services.AddScoped<DispositiuClientService>();
 builder.Services.AddScoped<SessioRemotaClientService>();
 builder.Services.AddHttpContextAccessor();
@@ -42,6 +43,7 @@ app.UseAntiforgery();
 
 app.MapStaticAssets();
 ServirCarpeta(configuracioCentral.Actual.CarpetaLogos, "/logos");
+ServirCarpeta(app.Services.GetRequiredService<PresentacioPdfService>().CarpetaPresentacions, "/presentacions");
 app.MapGet("/health", () => "DorreVel OK");
 app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
 
