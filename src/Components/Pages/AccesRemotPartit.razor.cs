@@ -10,6 +10,7 @@ using ZenriNex.Services;
 namespace ZenriNex.Components.Pages;
 
 [Route("/acces-remot-partit")]
+[Route("/acces-operador")]
 public class AccesRemotPartit : ComponentBase, IDisposable
 {
     [Inject]
