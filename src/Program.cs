@@ -30,6 +30,7 @@ builder.Services.AddSingleton<DadesDorreVelService>();
 builder.Services.AddSingleton<DadesPlatjaService>();
 builder.Services.AddSingleton<ImportacioEquipEsVoleyService>();
 builder.Services.AddSingleton<PresentacioPdfService>();
+builder.Services.AddSingleton<PartitStateService>();
 builder.Services.AddScoped<DispositiuClientService>();
 builder.Services.AddScoped<SessioRemotaClientService>();
 builder.Services.AddHttpContextAccessor();
