@@ -1,0 +1,80 @@
+using System.Net;
+using Bunit;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using ZenriNex.Components.Pages;
+using ZenriNex.Models;
+using ZenriNex.Services;
+
+namespace ZenriNex.Tests;
+
+/// <summary>
+/// The indoor match page driven in bUnit's renderer with the services Program registers, from the
+/// main PC.
+/// </summary>
+public sealed class PartitsTests : IDisposable
+{
+    private readonly CarpetaProva carpeta = new();
+    private readonly BunitContext context = new();
+    private readonly DadesDorreVelService dades;
+    private readonly PartitStateService estat;
+
+    public PartitsTests()
+    {
+        var configuracio = carpeta.Configuracio();
+        dades = new DadesDorreVelService(configuracio);
+        estat = new PartitStateService(configuracio, dades, new ObsService(configuracio),
+            new EsdevenimentsDorreVelService(new CompanionService(configuracio, new ServiceCollection().AddHttpClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>()), configuracio));
+        dades.GuardarEquip(new Equip { CodiEquip = "ALFA", NomEquip = "CV ALFA" });
+        dades.GuardarEquip(new Equip { CodiEquip = "BETA", NomEquip = "CV BETA" });
+        context.Services.AddSingleton(configuracio).AddSingleton(dades).AddSingleton(estat)
+            .AddSingleton<PerfilDorreVelService>().AddSingleton<SessioRemotaService>()
+            .AddScoped<SessioRemotaClientService>().AddScoped<DispositiuClientService>()
+            .AddSingleton<IHttpContextAccessor>(new HttpContextAccessor { HttpContext = new DefaultHttpContext { Connection = { RemoteIpAddress = IPAddress.Loopback } } });
+    }
+
+    private static void Triar(IRenderedComponent<Partits> pagina, string local, string visitant)
+    {
+        pagina.FindAll("select")[0].Change(local);
+        pagina.FindAll("select")[1].Change(visitant);
+    }
+
+    [Fact]
+    public void Un_partit_es_desa_i_es_carrega_al_directe()
+    {
+        var pagina = context.Render<Partits>();
+        Triar(pagina, "ALFA", "BETA");
+        pagina.Find("button:contains('DESAR PARTIT')").Click();
+        pagina.Find("button:contains('CARREGAR I OBRIR DIRECTE')").Click();
+
+        Assert.Equal("CV ALFA", Assert.Single(dades.CarregarPartits()).EquipLocal);
+        Assert.True(estat.PartitCarregat);
+        Assert.Equal("CV BETA", estat.NomEquipVisitant);
+        Assert.EndsWith("/directe", context.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().Uri);
+    }
+
+    [Fact]
+    public void El_mateix_equip_als_dos_costats_o_un_segon_partit_no_es_desen()
+    {
+        var pagina = context.Render<Partits>();
+        Triar(pagina, "ALFA", "ALFA");
+        pagina.Find("button:contains('DESAR PARTIT')").Click();
+        Assert.Contains("no poden ser el mateix", pagina.Find(".message-box").TextContent);
+        Assert.Empty(dades.CarregarPartits());
+
+        Triar(pagina, "ALFA", "BETA");
+        pagina.Find("button:contains('DESAR PARTIT')").Click();
+        pagina.Find("button:contains('+ Nou partit')").Click();
+        Triar(pagina, "BETA", "ALFA");
+        pagina.Find("button:contains('DESAR PARTIT')").Click();
+
+        Assert.Contains("DEMO", pagina.Find(".message-box").TextContent);
+        Assert.Single(dades.CarregarPartits());
+    }
+
+    public void Dispose()
+    {
+        context.Dispose();
+        carpeta.Dispose();
+    }
+}
