@@ -28,6 +28,7 @@ builder.Services.AddSingleton<EsdevenimentsDorreVelService>();
 builder.Services.AddSingleton<ObsService>();
 builder.Services.AddSingleton<DadesDorreVelService>();
 builder.Services.AddSingleton<DadesPlatjaService>();
+builder.Services.AddSingleton<PartitPlatjaStateService>();
 builder.Services.AddScoped<DispositiuClientService>();
 builder.Services.AddScoped<SessioRemotaClientService>();
 builder.Services.AddHttpContextAccessor();
