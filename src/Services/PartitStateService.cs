@@ -234,12 +234,7 @@ public sealed class PartitStateService(
     /// <summary>Players off court who may be named the new libero when a libero is injured.</summary>
     public List<string> ObtenirOpcionsNouLliure(bool local) => Banqueta(local);
 
-    /// <summary>
-    /// Bench players who may come in for the player at position 1..6: a starter without a pair
-    /// takes any bench player who has not played in the set yet; a substitute goes back out only
-    /// for the starter it replaced; a starter who came back, a libero, or a team with its six
-    /// substitutions of the set used take none.
-    /// </summary>
+    /// <summary>Bench players who may replace the player at position 1..6 under the pairing rule and the six-per-set limit.</summary>
     public List<string> ObtenirOpcionsEntrada(bool local, int posicio)
     {
         var equip = Equip(local);
@@ -250,6 +245,8 @@ public sealed class PartitStateService(
         if (string.IsNullOrEmpty(surt) || equip.Lliures.Contains(surt))
             return [];
 
+        // A substitute goes back out only for the starter it replaced; a starter who came back
+        // leaves no more in the set; a starter without a pair takes who has not played the set.
         if (equip.Parelles.TryGetValue(surt, out var parella))
             return equip.SextetSet.Contains(surt) ? [] : [parella];
 
@@ -295,10 +292,7 @@ public sealed class PartitStateService(
 
     // ---- Before the start ----
 
-    /// <summary>
-    /// Sets both starting sixes (positions 1..6 to player keys), the first server and the local
-    /// side; before the start or between sets (0-0). Returns "" or the reason it was refused.
-    /// </summary>
+    /// <summary>Sets both sixes (position 1..6 to player key), first server and local side, before the start or at 0-0; returns "" or why not.</summary>
     public string ConfigurarSextetInicial(IReadOnlyDictionary<int, string> sextetLocal, IReadOnlyDictionary<int, string> sextetVisitant, bool serveiLocal, bool localALesquerra)
     {
         var error = "No hi ha cap partit carregat.";
@@ -369,17 +363,22 @@ public sealed class PartitStateService(
 
     // ---- Rallies ----
 
+    /// <summary>A rally won by the local team: serve, rotation, end of set and match, side change and liberos follow.</summary>
     public void SumarPuntLocal() => SumarPunt(true);
+
+    /// <summary>A rally won by the visiting team, as SumarPuntLocal.</summary>
     public void SumarPuntVisitant() => SumarPunt(false);
 
     /// <summary>Takes a point off (a correction): serve and rotation stay; use Desfer to take back a whole rally.</summary>
     public void RestarPuntLocal() => RestarPunt(true);
+
+    /// <summary>Takes a point off the visiting team, as RestarPuntLocal.</summary>
     public void RestarPuntVisitant() => RestarPunt(false);
 
     /// <summary>
-    /// A rally won: the receiving team winning it takes the serve and rotates; the set ends at 25
-    /// (15 in the fifth) with two clear points, the match at three sets; sides change between sets
-    /// and at 8 in the fifth.
+    /// The receiving team winning the rally takes the serve and rotates; the set ends at 25 (15 in
+    /// the fifth) with two clear points, the match at three sets; sides change between sets and at
+    /// 8 in the fifth.
     /// </summary>
     private void SumarPunt(bool local) => Aplicar(() =>
     {
@@ -496,6 +495,7 @@ public sealed class PartitStateService(
         return true;
     });
 
+    /// <summary>Card counters of each team (warning, penalty, expulsion, disqualification); they only count.</summary>
     public void AfegirGrogaLocal() => Comptar(true, "Avís (groga)", e => e.Groga++);
     public void AfegirVermellaLocal() => Comptar(true, "Penalització (vermella)", e => e.Vermella++);
     public void AfegirExpulsioLocal() => Comptar(true, "Expulsió", e => e.Expulsio++);
@@ -505,8 +505,10 @@ public sealed class PartitStateService(
     public void AfegirExpulsioVisitant() => Comptar(false, "Expulsió", e => e.Expulsio++);
     public void AfegirDesqualificacioVisitant() => Comptar(false, "Desqualificació", e => e.Desqualificacio++);
 
-    /// <summary>Counts a service error of the team (set and match); the point itself is given with SumarPunt.</summary>
+    /// <summary>Counts a local service error (set and match) and notifies it; the point itself is given with SumarPuntVisitant.</summary>
     public void AfegirErrorServeiLocal() => AfegirErrorServei(true);
+
+    /// <summary>Counts a visiting service error, as AfegirErrorServeiLocal.</summary>
     public void AfegirErrorServeiVisitant() => AfegirErrorServei(false);
 
     private void AfegirErrorServei(bool local) => Aplicar(() =>
@@ -534,10 +536,7 @@ public sealed class PartitStateService(
 
     // ---- Substitutions ----
 
-    /// <summary>
-    /// A single (surt2 = 0) or double substitution: the players at positions surt1/surt2 leave for
-    /// entra1/entra2, each allowed by ObtenirOpcionsEntrada; refused as a whole otherwise.
-    /// </summary>
+    /// <summary>Single (surt2 = 0) or double substitution of positions surt1/surt2 by entra1/entra2, each from ObtenirOpcionsEntrada; else refused.</summary>
     public bool EfectuarCanvi(bool local, int surt1, string entra1, int surt2, string entra2) => Aplicar(() =>
     {
         var equip = Equip(local);
@@ -597,10 +596,7 @@ public sealed class PartitStateService(
         return true;
     });
 
-    /// <summary>
-    /// Injured-libero reassignment (with the referee's leave): the injured libero is out for the
-    /// rest of the match and a player off court becomes libero. Returns "" or the reason it was refused.
-    /// </summary>
+    /// <summary>Injured libero out for the match, a player off court (ObtenirOpcionsNouLliure) libero instead; returns "" or why not.</summary>
     public string ReassignarLliure(bool local, string lliureLesionat, string nouLliure, string observacions)
     {
         var error = "No hi ha cap partit carregat.";
@@ -713,11 +709,7 @@ public sealed class PartitStateService(
 
     // ---- Panic and undo ----
 
-    /// <summary>
-    /// Sets the whole live state from the panic modal (score, sets, timeouts, substitutions, errors,
-    /// cards, serve, side, set results, times, observations and, with AplicarRotacio, positions).
-    /// Returns "" or the reason it was refused.
-    /// </summary>
+    /// <summary>Sets the whole live state from the panic modal's fields (positions too with AplicarRotacio); returns "" or why not.</summary>
     public string AplicarPanic(DadesPanicPartit dadesPanic)
     {
         var error = "No hi ha cap partit carregat.";
@@ -804,10 +796,7 @@ public sealed class PartitStateService(
 
     // ---- Presentation and export ----
 
-    /// <summary>
-    /// Stores on the match each team's starting six (P1..P6 of the current set) and liberos for the
-    /// presentation PDF. Returns "" or the reason it was refused.
-    /// </summary>
+    /// <summary>Stores on the match each team's starting six (of the current set) and liberos for the presentation; returns "" or why not.</summary>
     public string GuardarAlineacionsPresentacio()
     {
         lock (bloqueig)
@@ -837,11 +826,7 @@ public sealed class PartitStateService(
         return "";
     }
 
-    /// <summary>
-    /// Writes resum_partit.txt, historial_accions.txt and observacions_partit.txt into the match's
-    /// folder under the exports folder and stores the match as finished with its result. Returns
-    /// the message for the operator.
-    /// </summary>
+    /// <summary>Writes the summary, history and observations TXT in Exports/partit_NNN and stores the match as finished; returns the message.</summary>
     public string ExportarResum()
     {
         string carpeta;
