@@ -31,6 +31,7 @@ builder.Services.AddSingleton<DadesPlatjaService>();
 builder.Services.AddSingleton<ImportacioEquipEsVoleyService>();
 builder.Services.AddSingleton<PresentacioPdfService>();
 builder.Services.AddSingleton<PartitStateService>();
+builder.Services.AddSingleton<PartitPlatjaStateService>();
 builder.Services.AddScoped<DispositiuClientService>();
 builder.Services.AddScoped<SessioRemotaClientService>();
 builder.Services.AddHttpContextAccessor();
