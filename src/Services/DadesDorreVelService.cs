@@ -88,54 +88,46 @@ public sealed class DadesDorreVelService(ConfiguracioCentralService configuracio
     public List<Arbitre> CarregarArbitres() => Llegir<Arbitre>(configuracioCentral, FitxerArbitres);
 
     public void GuardarArbitre(Arbitre arbitre)
-    {
-        lock (Bloqueig)
-        {
-            var arbitres = CarregarArbitres();
-            if (arbitre.Id <= 0)
-                arbitre.Id = arbitres.Select(a => a.Id).DefaultIfEmpty(0).Max() + 1;
-            arbitres.RemoveAll(a => a.Id == arbitre.Id);
-            arbitres.Add(arbitre);
-            Escriure(configuracioCentral, FitxerArbitres, arbitres.OrderBy(a => a.Id).ToList());
-        }
-    }
+        => DesarPerId(configuracioCentral, FitxerArbitres, arbitre, a => a.Id, (a, id) => a.Id = id);
 
-    public void EsborrarArbitre(int id)
-    {
-        lock (Bloqueig)
-        {
-            var arbitres = CarregarArbitres();
-            arbitres.RemoveAll(a => a.Id == id);
-            Escriure(configuracioCentral, FitxerArbitres, arbitres);
-        }
-    }
+    public void EsborrarArbitre(int id) => EsborrarPerId<Arbitre>(configuracioCentral, FitxerArbitres, id, a => a.Id);
 
     public List<Partit> CarregarPartits() => Llegir<Partit>(configuracioCentral, FitxerPartits);
 
     public Partit? BuscarPartitPerId(int id) => CarregarPartits().FirstOrDefault(p => p.Id == id);
 
     public void GuardarPartit(Partit partit)
+        => DesarPerId(configuracioCentral, FitxerPartits, partit, p => p.Id, (p, id) => p.Id = id,
+            () => ComprovarPlacaDemo(configuracioCentral, FitxerPartits, FitxerPartitsPlatja, MaximPartitsDemo, "partit"));
+
+    public void EsborrarPartit(int id) => EsborrarPerId<Partit>(configuracioCentral, FitxerPartits, id, p => p.Id);
+
+    /// <summary>
+    /// Inserts or replaces by Id: an element not stored yet first passes siEsNou (which may throw),
+    /// and one with Id 0 or below gets the next Id.
+    /// </summary>
+    internal static void DesarPerId<T>(ConfiguracioCentralService configuracio, string fitxer, T element, Func<T, int> id, Action<T, int> posarId, Action? siEsNou = null)
     {
         lock (Bloqueig)
         {
-            var partits = CarregarPartits();
-            if (partit.Id <= 0 || partits.All(p => p.Id != partit.Id))
-                ComprovarPlacaDemo(configuracioCentral, FitxerPartits, FitxerPartitsPlatja, MaximPartitsDemo, "partit");
-            if (partit.Id <= 0)
-                partit.Id = partits.Select(p => p.Id).DefaultIfEmpty(0).Max() + 1;
-            partits.RemoveAll(p => p.Id == partit.Id);
-            partits.Add(partit);
-            Escriure(configuracioCentral, FitxerPartits, partits.OrderBy(p => p.Id).ToList());
+            var llista = Llegir<T>(configuracio, fitxer);
+            if (id(element) <= 0 || llista.All(e => id(e) != id(element)))
+                siEsNou?.Invoke();
+            if (id(element) <= 0)
+                posarId(element, llista.Select(id).DefaultIfEmpty(0).Max() + 1);
+            llista.RemoveAll(e => id(e) == id(element));
+            llista.Add(element);
+            Escriure(configuracio, fitxer, llista.OrderBy(id).ToList());
         }
     }
 
-    public void EsborrarPartit(int id)
+    internal static void EsborrarPerId<T>(ConfiguracioCentralService configuracio, string fitxer, int idEsborrat, Func<T, int> id)
     {
         lock (Bloqueig)
         {
-            var partits = CarregarPartits();
-            partits.RemoveAll(p => p.Id == id);
-            Escriure(configuracioCentral, FitxerPartits, partits);
+            var llista = Llegir<T>(configuracio, fitxer);
+            llista.RemoveAll(e => id(e) == idEsborrat);
+            Escriure(configuracio, fitxer, llista);
         }
     }
 

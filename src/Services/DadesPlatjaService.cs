@@ -16,27 +16,9 @@ public sealed class DadesPlatjaService(ConfiguracioCentralService configuracioCe
     public int GenerarNouIdCategoria() => CarregarCategories().Select(c => c.Id).DefaultIfEmpty(0).Max() + 1;
 
     public void GuardarCategoria(CategoriaPlatja categoria)
-    {
-        lock (Bloqueig)
-        {
-            var categories = CarregarCategories();
-            if (categoria.Id <= 0)
-                categoria.Id = GenerarNouIdCategoria();
-            categories.RemoveAll(c => c.Id == categoria.Id);
-            categories.Add(categoria);
-            Escriure(configuracioCentral, FitxerCategories, categories.OrderBy(c => c.Id).ToList());
-        }
-    }
+        => DesarPerId(configuracioCentral, FitxerCategories, categoria, c => c.Id, (c, id) => c.Id = id);
 
-    public void EsborrarCategoria(int id)
-    {
-        lock (Bloqueig)
-        {
-            var categories = CarregarCategories();
-            categories.RemoveAll(c => c.Id == id);
-            Escriure(configuracioCentral, FitxerCategories, categories);
-        }
-    }
+    public void EsborrarCategoria(int id) => EsborrarPerId<CategoriaPlatja>(configuracioCentral, FitxerCategories, id, c => c.Id);
 
     public List<EquipPlatja> CarregarEquips() => Llegir<EquipPlatja>(configuracioCentral, FitxerEquipsPlatja);
 
@@ -48,28 +30,14 @@ public sealed class DadesPlatjaService(ConfiguracioCentralService configuracioCe
     {
         lock (Bloqueig)
         {
-            var equips = CarregarEquips();
-            if (equip.Id <= 0 || equips.All(e => e.Id != equip.Id))
-                ComprovarPlacaDemo(configuracioCentral, FitxerEquips, FitxerEquipsPlatja, MaximEquipsDemo, "equips");
-            if (equip.Id <= 0)
-                equip.Id = equips.Select(e => e.Id).DefaultIfEmpty(0).Max() + 1;
             if (string.IsNullOrWhiteSpace(equip.CodiEquip))
-                equip.CodiEquip = GenerarCodiEquip(equips);
-            equips.RemoveAll(e => e.Id == equip.Id);
-            equips.Add(equip);
-            Escriure(configuracioCentral, FitxerEquipsPlatja, equips.OrderBy(e => e.Id).ToList());
+                equip.CodiEquip = GenerarCodiEquip(CarregarEquips());
+            DesarPerId(configuracioCentral, FitxerEquipsPlatja, equip, e => e.Id, (e, id) => e.Id = id,
+                () => ComprovarPlacaDemo(configuracioCentral, FitxerEquips, FitxerEquipsPlatja, MaximEquipsDemo, "equips"));
         }
     }
 
-    public void EsborrarEquip(int id)
-    {
-        lock (Bloqueig)
-        {
-            var equips = CarregarEquips();
-            equips.RemoveAll(e => e.Id == id);
-            Escriure(configuracioCentral, FitxerEquipsPlatja, equips);
-        }
-    }
+    public void EsborrarEquip(int id) => EsborrarPerId<EquipPlatja>(configuracioCentral, FitxerEquipsPlatja, id, e => e.Id);
 
     /// <summary>"PLATJA001", "PLATJA002"...: the first number no beach team's code uses.</summary>
     private static string GenerarCodiEquip(List<EquipPlatja> equips)
@@ -91,27 +59,8 @@ public sealed class DadesPlatjaService(ConfiguracioCentralService configuracioCe
     public List<PartitPlatja> CarregarPartits() => Llegir<PartitPlatja>(configuracioCentral, FitxerPartitsPlatja);
 
     public void GuardarPartit(PartitPlatja partit)
-    {
-        lock (Bloqueig)
-        {
-            var partits = CarregarPartits();
-            if (partit.Id <= 0 || partits.All(p => p.Id != partit.Id))
-                ComprovarPlacaDemo(configuracioCentral, FitxerPartits, FitxerPartitsPlatja, MaximPartitsDemo, "partit");
-            if (partit.Id <= 0)
-                partit.Id = partits.Select(p => p.Id).DefaultIfEmpty(0).Max() + 1;
-            partits.RemoveAll(p => p.Id == partit.Id);
-            partits.Add(partit);
-            Escriure(configuracioCentral, FitxerPartitsPlatja, partits.OrderBy(p => p.Id).ToList());
-        }
-    }
+        => DesarPerId(configuracioCentral, FitxerPartitsPlatja, partit, p => p.Id, (p, id) => p.Id = id,
+            () => ComprovarPlacaDemo(configuracioCentral, FitxerPartits, FitxerPartitsPlatja, MaximPartitsDemo, "partit"));
 
-    public void EsborrarPartit(int id)
-    {
-        lock (Bloqueig)
-        {
-            var partits = CarregarPartits();
-            partits.RemoveAll(p => p.Id == id);
-            Escriure(configuracioCentral, FitxerPartitsPlatja, partits);
-        }
-    }
+    public void EsborrarPartit(int id) => EsborrarPerId<PartitPlatja>(configuracioCentral, FitxerPartitsPlatja, id, p => p.Id);
 }
