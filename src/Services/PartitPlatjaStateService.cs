@@ -214,6 +214,11 @@ public sealed class PartitPlatjaStateService(
             return;
 
         DesarInstantani($"Punt restat {NomEquip(local)}");
+        // Taking off the point that brought a side change takes the change back too, so scoring it
+        // again changes sides once.
+        var interval = IntervalCanviCampActual;
+        if (interval > 0 && (PuntsLocal + PuntsVisitant) % interval == 0)
+            LocalALesquerra = !LocalALesquerra;
         if (local)
             PuntsLocal--;
         else

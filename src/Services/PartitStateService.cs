@@ -231,8 +231,8 @@ public sealed class PartitStateService(
         return equip.Lliures.Where(l => !equip.LliuresBloquejats.Contains(l)).ToList();
     }
 
-    /// <summary>Players off court who may be named the new libero when a libero is injured.</summary>
-    public List<string> ObtenirOpcionsNouLliure(bool local) => Banqueta(local);
+    /// <summary>Players off court, and not in the set's starting six, who may be named the new libero when a libero is injured.</summary>
+    public List<string> ObtenirOpcionsNouLliure(bool local) => Banqueta(local).Where(j => !Equip(local).SextetSet.Contains(j)).ToList();
 
     /// <summary>Bench players who may replace the player at position 1..6 under the pairing rule and the six-per-set limit.</summary>
     public List<string> ObtenirOpcionsEntrada(bool local, int posicio)
@@ -255,20 +255,27 @@ public sealed class PartitStateService(
 
     // ---- Loading ----
 
-    /// <summary>Loads a match with the squads given (kept until unloaded) and starts a fresh live state.</summary>
+    /// <summary>
+    /// Loads a match with the squads given (kept until unloaded) and starts a fresh live state;
+    /// loading the match already in play again keeps its live state.
+    /// </summary>
     public void CarregarPartit(Partit partit, Equip local, Equip visitant)
     {
         lock (bloqueig)
         {
+            bool mateixPartit = this.partit?.Id == partit.Id && !estat.PartitAcabat;
             this.partit = partit;
             equipLocal = local;
             equipVisitant = visitant;
-            estat = new Estat();
-            estat.Local.Lliures = Jugadors(true).Where(EsLliurePerPosicio).Select(Clau).ToList();
-            estat.Visitant.Lliures = Jugadors(false).Where(EsLliurePerPosicio).Select(Clau).ToList();
-            desfer.Clear();
-            historial.Clear();
-            historial.Add(AmbHora($"Partit carregat: {local.NomEquip} - {visitant.NomEquip}"));
+            if (!mateixPartit)
+            {
+                estat = new Estat();
+                estat.Local.Lliures = Jugadors(true).Where(EsLliurePerPosicio).Select(Clau).ToList();
+                estat.Visitant.Lliures = Jugadors(false).Where(EsLliurePerPosicio).Select(Clau).ToList();
+                desfer.Clear();
+                historial.Clear();
+                historial.Add(AmbHora($"Partit carregat: {local.NomEquip} - {visitant.NomEquip}"));
+            }
         }
 
         Publicar([]);
@@ -418,16 +425,13 @@ public sealed class PartitStateService(
 
         RecalcularLliures();
 
-        foreach (var esLocal in new[] { true, false })
+        // Only the team that won the rally can newly reach set or match point, so it is announced once.
+        if (guanya.Punts + 1 >= objectiu && guanya.Punts + 1 - perd.Punts >= 2)
         {
-            var equip = Equip(esLocal);
-            if (equip.Punts + 1 >= objectiu && equip.Punts + 1 - Equip(!esLocal).Punts >= 2)
-            {
-                bool matchPoint = equip.Sets + 1 >= Reglament.SetsPerGuanyar;
-                Avisar(matchPoint
-                    ? (esLocal ? EsdevenimentDorreVel.MatchPointLocal : EsdevenimentDorreVel.MatchPointVisitant)
-                    : (esLocal ? EsdevenimentDorreVel.SetPointLocal : EsdevenimentDorreVel.SetPointVisitant), esLocal);
-            }
+            bool matchPoint = guanya.Sets + 1 >= Reglament.SetsPerGuanyar;
+            Avisar(matchPoint
+                ? (local ? EsdevenimentDorreVel.MatchPointLocal : EsdevenimentDorreVel.MatchPointVisitant)
+                : (local ? EsdevenimentDorreVel.SetPointLocal : EsdevenimentDorreVel.SetPointVisitant), local);
         }
         return true;
     });
@@ -735,6 +739,8 @@ public sealed class PartitStateService(
                 PosarPanic(estat.Visitant, d.PuntsVisitant, d.SetsVisitant, d.TempsMortsVisitant, d.CanvisVisitant, d.ErrorsServeiVisitantSet, d.ErrorsServeiVisitantTotal, d.GrogaVisitant, d.VermellaVisitant, d.ExpulsioVisitant, d.DesqualificacioVisitant);
                 estat.NumeroSet = d.PartitAcabat ? Math.Max(1, d.SetsLocal + d.SetsVisitant) : d.SetsLocal + d.SetsVisitant + 1;
                 estat.ServeiLocal = d.ServeiLocal;
+                if (d.PuntsLocal + d.PuntsVisitant == 0)
+                    estat.ServeiInicialSetLocal = d.ServeiLocal;
                 estat.LocalALesquerra = d.LocalALesquerra;
                 estat.PartitIniciat = d.PartitIniciat;
                 estat.PartitAcabat = d.PartitAcabat;
@@ -747,8 +753,18 @@ public sealed class PartitStateService(
                 estat.CanviCampFet = canviCamp > 0 && Math.Max(d.PuntsLocal, d.PuntsVisitant) >= canviCamp;
                 if (local != null && visitant != null)
                 {
-                    PosarSextet(estat.Local, local);
-                    PosarSextet(estat.Visitant, visitant);
+                    // Once the sixes are configured, only the court is rebuilt: the set's starting
+                    // six and its substitution pairs stay.
+                    foreach (var (equip, pista) in new[] { (estat.Local, local), (estat.Visitant, visitant) })
+                    {
+                        if (estat.SextetInicialConfigurat)
+                        {
+                            equip.Pista = [.. pista];
+                            equip.Reemplacat = "";
+                        }
+                        else
+                            PosarSextet(equip, pista);
+                    }
                     estat.SextetInicialConfigurat = true;
                 }
 
@@ -959,25 +975,29 @@ public sealed class PartitStateService(
     }
 
     /// <summary>One TXT per value OBS shows; the names are listed in the README.</summary>
+    /// <summary>Under the lock, so two devices acting at once can't leave the older values on disk.</summary>
     private void EscriureObs()
     {
-        var fitxers = new Dictionary<string, string>
+        lock (bloqueig)
         {
-            ["equip_local.txt"] = NomEquipLocal,
-            ["equip_visitant.txt"] = NomEquipVisitant,
-            ["punts_local.txt"] = estat.Local.Punts.ToString(),
-            ["punts_visitant.txt"] = estat.Visitant.Punts.ToString(),
-            ["sets_local.txt"] = estat.Local.Sets.ToString(),
-            ["sets_visitant.txt"] = estat.Visitant.Sets.ToString(),
-            ["set_actual.txt"] = estat.NumeroSet.ToString(),
-            ["servei_local.txt"] = PartitCarregat && estat.ServeiLocal ? "●" : "",
-            ["servei_visitant.txt"] = PartitCarregat && !estat.ServeiLocal ? "●" : "",
-            ["temps_morts_local.txt"] = estat.Local.TempsMorts.ToString(),
-            ["temps_morts_visitant.txt"] = estat.Visitant.TempsMorts.ToString(),
-        };
-        for (int set = 1; set <= Reglament.NombreMaximSets; set++)
-            fitxers[$"resultat_set_{set}.txt"] = estat.ResultatsSets.Count >= set ? estat.ResultatsSets[set - 1] : "";
-        obs.EscriurePista(fitxers);
+            var fitxers = new Dictionary<string, string>
+            {
+                ["equip_local.txt"] = NomEquipLocal,
+                ["equip_visitant.txt"] = NomEquipVisitant,
+                ["punts_local.txt"] = estat.Local.Punts.ToString(),
+                ["punts_visitant.txt"] = estat.Visitant.Punts.ToString(),
+                ["sets_local.txt"] = estat.Local.Sets.ToString(),
+                ["sets_visitant.txt"] = estat.Visitant.Sets.ToString(),
+                ["set_actual.txt"] = estat.NumeroSet.ToString(),
+                ["servei_local.txt"] = PartitCarregat && estat.ServeiLocal ? "●" : "",
+                ["servei_visitant.txt"] = PartitCarregat && !estat.ServeiLocal ? "●" : "",
+                ["temps_morts_local.txt"] = estat.Local.TempsMorts.ToString(),
+                ["temps_morts_visitant.txt"] = estat.Visitant.TempsMorts.ToString(),
+            };
+            for (int set = 1; set <= Reglament.NombreMaximSets; set++)
+                fitxers[$"resultat_set_{set}.txt"] = estat.ResultatsSets.Count >= set ? estat.ResultatsSets[set - 1] : "";
+            obs.EscriurePista(fitxers);
+        }
     }
 
     private EstatEquip Equip(bool local) => local ? estat.Local : estat.Visitant;

@@ -132,6 +132,12 @@ public class PartitPlatjaStateServiceTests
         Assert.Equal(costat, directe.Estat.LocalALesquerra);
         directe.Jugar("V");
         Assert.NotEqual(costat, directe.Estat.LocalALesquerra);
+
+        // Correcting the point that brought the change takes the change back with it.
+        directe.Estat.RestarPuntVisitant();
+        Assert.Equal(costat, directe.Estat.LocalALesquerra);
+        directe.Jugar("L");
+        Assert.NotEqual(costat, directe.Estat.LocalALesquerra);
     }
 
     [Fact]

@@ -214,4 +214,17 @@ public sealed class PartitStateServiceTests : IDisposable
         Assert.True(File.Exists(Path.Combine(desat.RutaResumExportat, "observacions_partit.txt")));
         Assert.Contains(esdeveniments.Historial, r => r.Esdeveniment == EsdevenimentDorreVel.ExportarResumPartit);
     }
+
+    [Fact]
+    public void Tornar_a_carregar_el_partit_en_joc_no_el_reinicia_i_la_pilota_de_set_s_anuncia_un_cop()
+    {
+        Comencar(serveiLocal: true);
+        Punts(true, 24);
+        Punts(false, 3);
+        partit.CarregarPartit(dadesPartit, Equip("CV LOCAL"), Equip("CV VISITANT"));
+
+        Assert.Equal(24, partit.PuntsLocal);
+        Assert.True(partit.PotDesfer);
+        Assert.Single(esdeveniments.Historial, r => r.Esdeveniment == EsdevenimentDorreVel.SetPointLocal);
+    }
 }

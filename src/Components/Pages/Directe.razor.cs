@@ -107,7 +107,7 @@ namespace ZenriNex.Components.Pages
 
             // For a single change the second pair is sent as 0 and empty, whatever was left in those
             // fields.
-            PartitService.EfectuarCanvi(true, surtLocal1, entraLocal1, dobleLocal ? surtLocal2 : 0, dobleLocal ? entraLocal2 : "");
+            var fet = PartitService.EfectuarCanvi(true, surtLocal1, entraLocal1, dobleLocal ? surtLocal2 : 0, dobleLocal ? entraLocal2 : "");
             surtLocal1 = 0;
             entraLocal1 = "";
             surtLocal2 = 0;
@@ -116,7 +116,8 @@ namespace ZenriNex.Components.Pages
 
             // The press happens only after the change is recorded, so a controller failure can never
             // undo or block the substitution.
-            await DispararAccioCompanionAsync(eraDobleCanvi ? "canvi_doble_local" : "canvi_simple_local");
+            if (fet)
+                await DispararAccioCompanionAsync(eraDobleCanvi ? "canvi_doble_local" : "canvi_simple_local");
         }
 
         private async Task FerCanviVisitant()
@@ -128,14 +129,15 @@ namespace ZenriNex.Components.Pages
 
             var eraDobleCanvi = dobleVisitant;
 
-            PartitService.EfectuarCanvi(false, surtVisitant1, entraVisitant1, dobleVisitant ? surtVisitant2 : 0, dobleVisitant ? entraVisitant2 : "");
+            var fet = PartitService.EfectuarCanvi(false, surtVisitant1, entraVisitant1, dobleVisitant ? surtVisitant2 : 0, dobleVisitant ? entraVisitant2 : "");
             surtVisitant1 = 0;
             entraVisitant1 = "";
             surtVisitant2 = 0;
             entraVisitant2 = "";
             dobleVisitant = false;
 
-            await DispararAccioCompanionAsync(eraDobleCanvi ? "canvi_doble_visitant" : "canvi_simple_visitant");
+            if (fet)
+                await DispararAccioCompanionAsync(eraDobleCanvi ? "canvi_doble_visitant" : "canvi_simple_visitant");
         }
 
         private async Task DispararAccioCompanionAsync(string accioId)
