@@ -262,6 +262,11 @@ public partial class PartitsPlatja
             var idEliminat = partitEditant.Id;
 
             DadesPlatja.EsborrarPartit(idEliminat);
+
+            // A deleted match leaves the live screen, so its state can't be saved onto the next
+            // match that takes the same id.
+            if (EstatPlatja.IdPartit == idEliminat)
+                EstatPlatja.TancarPartitCarregat();
             CarregarPartits();
 
             var segon =

@@ -33,6 +33,7 @@ public sealed class PartitPlatjaStateService(
     public event Action? OnStateChanged;
 
     public bool PartitCarregat => partit is not null;
+    public int IdPartit => partit?.Id ?? 0;
     public bool PartitIniciat { get; private set; }
     public bool PartitAcabat { get; private set; }
     public bool PotFerAccions => PartitCarregat && PartitIniciat && !PartitAcabat;

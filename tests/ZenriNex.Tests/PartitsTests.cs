@@ -40,7 +40,7 @@ public sealed class PartitsTests : IDisposable
     }
 
     [Fact]
-    public void Un_partit_es_desa_i_es_carrega_al_directe()
+    public void Un_partit_es_desa_es_carrega_al_directe_i_en_esborrar_lo_en_surt()
     {
         var pagina = context.Render<Partits>();
         Triar(pagina, "ALFA", "BETA");
@@ -51,6 +51,10 @@ public sealed class PartitsTests : IDisposable
         Assert.True(estat.PartitCarregat);
         Assert.Equal("CV BETA", estat.NomEquipVisitant);
         Assert.EndsWith("/directe", context.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().Uri);
+
+        // Deleting it takes it off the live screen, so its state can't land on the next match.
+        pagina.Find("button:contains('Eliminar')").Click();
+        Assert.False(estat.PartitCarregat);
     }
 
     [Fact]

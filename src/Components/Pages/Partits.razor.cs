@@ -170,6 +170,11 @@ public partial class Partits : IDisposable
 
         var id = partitEditant.Id;
         DadesService.EsborrarPartit(id);
+
+        // A deleted match leaves the live screen, so its state can't be saved onto the next match
+        // that takes the same id.
+        if (PartitService.IdPartit == id)
+            PartitService.TancarPartitCarregat();
         CarregarDades();
         partitEditant = new Partit();
         MostrarMissatge($"Partit {id:000} eliminat.", "success");
