@@ -30,10 +30,12 @@ public sealed class DadesPlatjaService(ConfiguracioCentralService configuracioCe
     {
         lock (Bloqueig)
         {
+            var equips = CarregarEquips();
+            if (equip.Id <= 0 || equips.All(e => e.Id != equip.Id))
+                ComprovarPlacaDemo(configuracioCentral, FitxerEquips, FitxerEquipsPlatja, MaximEquipsDemo, "equips");
             if (string.IsNullOrWhiteSpace(equip.CodiEquip))
-                equip.CodiEquip = GenerarCodiEquip(CarregarEquips());
-            DesarPerId(configuracioCentral, FitxerEquipsPlatja, equip, e => e.Id, (e, id) => e.Id = id,
-                () => ComprovarPlacaDemo(configuracioCentral, FitxerEquips, FitxerEquipsPlatja, MaximEquipsDemo, "equips"));
+                equip.CodiEquip = GenerarCodiEquip(equips);
+            DesarPerId(configuracioCentral, FitxerEquipsPlatja, equip, e => e.Id, (e, id) => e.Id = id);
         }
     }
 
