@@ -1,4 +1,8 @@
+using System.Net;
 using System.Text.Json;
+using Bunit;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using ZenriNex.Services;
 
 namespace ZenriNex.Tests;
@@ -29,6 +33,21 @@ public sealed class CarpetaProva : IDisposable
     }
 
     public ConfiguracioCentralService Configuracio() => new(Arrel);
+
+    /// <summary>
+    /// bUnit's renderer with the services Program registers, over this folder, for one device
+    /// connecting from ip; devices that share sessions share the remote profiles.
+    /// </summary>
+    public BunitContext Dispositiu(IPAddress ip, SessioRemotaService? sessions = null)
+    {
+        var context = new BunitContext();
+        context.Services.AddSingleton(Configuracio()).AddSingleton(sessions ?? new SessioRemotaService()).AddHttpClient()
+            .AddSingleton<PerfilDorreVelService>().AddSingleton<CompanionService>().AddSingleton<EsdevenimentsDorreVelService>()
+            .AddSingleton<ObsService>().AddSingleton<DadesDorreVelService>().AddSingleton<PresentacioPdfService>().AddSingleton<PartitStateService>()
+            .AddScoped<DispositiuClientService>().AddScoped<SessioRemotaClientService>()
+            .AddSingleton<IHttpContextAccessor>(new HttpContextAccessor { HttpContext = new DefaultHttpContext { Connection = { RemoteIpAddress = ip } } });
+        return context;
+    }
 
     public void Dispose() => Directory.Delete(Arrel, true);
 }

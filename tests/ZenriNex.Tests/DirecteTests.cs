@@ -1,7 +1,6 @@
 using System.Net;
 using Bunit;
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using ZenriNex.Components.Pages;
 using ZenriNex.Models;
@@ -20,16 +19,7 @@ public sealed class DirecteTests : IDisposable
 
     public void Dispose() => carpeta.Dispose();
 
-    private BunitContext Dispositiu(IPAddress ip)
-    {
-        var context = new BunitContext();
-        context.Services.AddSingleton(carpeta.Configuracio()).AddSingleton(sessions).AddHttpClient()
-            .AddSingleton<PerfilDorreVelService>().AddSingleton<CompanionService>().AddSingleton<EsdevenimentsDorreVelService>()
-            .AddSingleton<ObsService>().AddSingleton<DadesDorreVelService>().AddSingleton<PresentacioPdfService>().AddSingleton<PartitStateService>()
-            .AddScoped<DispositiuClientService>().AddScoped<SessioRemotaClientService>()
-            .AddSingleton<IHttpContextAccessor>(new HttpContextAccessor { HttpContext = new DefaultHttpContext { Connection = { RemoteIpAddress = ip } } });
-        return context;
-    }
+    private BunitContext Dispositiu(IPAddress ip) => carpeta.Dispositiu(ip, sessions);
 
     private static IRenderedComponent<Directe> Obrir(BunitContext context, string ruta)
     {

@@ -1,6 +1,5 @@
 using System.Net;
 using Bunit;
-using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using ZenriNex.Components.Pages;
 using ZenriNex.Models;
@@ -15,22 +14,17 @@ namespace ZenriNex.Tests;
 public sealed class PartitsTests : IDisposable
 {
     private readonly CarpetaProva carpeta = new();
-    private readonly BunitContext context = new();
+    private readonly BunitContext context;
     private readonly DadesDorreVelService dades;
     private readonly PartitStateService estat;
 
     public PartitsTests()
     {
-        var configuracio = carpeta.Configuracio();
-        dades = new DadesDorreVelService(configuracio);
-        estat = new PartitStateService(configuracio, dades, new ObsService(configuracio),
-            new EsdevenimentsDorreVelService(new CompanionService(configuracio, new ServiceCollection().AddHttpClient().BuildServiceProvider().GetRequiredService<IHttpClientFactory>()), configuracio));
+        context = carpeta.Dispositiu(IPAddress.Loopback);
+        dades = context.Services.GetRequiredService<DadesDorreVelService>();
+        estat = context.Services.GetRequiredService<PartitStateService>();
         dades.GuardarEquip(new Equip { CodiEquip = "ALFA", NomEquip = "CV ALFA" });
         dades.GuardarEquip(new Equip { CodiEquip = "BETA", NomEquip = "CV BETA" });
-        context.Services.AddSingleton(configuracio).AddSingleton(dades).AddSingleton(estat)
-            .AddSingleton<PerfilDorreVelService>().AddSingleton<SessioRemotaService>()
-            .AddScoped<SessioRemotaClientService>().AddScoped<DispositiuClientService>()
-            .AddSingleton<IHttpContextAccessor>(new HttpContextAccessor { HttpContext = new DefaultHttpContext { Connection = { RemoteIpAddress = IPAddress.Loopback } } });
     }
 
     private static void Triar(IRenderedComponent<Partits> pagina, string local, string visitant)

@@ -1,6 +1,5 @@
 using System.Net;
 using Bunit;
-using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using UglyToad.PdfPig;
@@ -64,18 +63,13 @@ public class PresentacioPdfServiceTests
     public void La_pagina_no_genera_el_PDF_si_una_persona_te_dues_funcions()
     {
         using var carpeta = new CarpetaProva();
-        var configuracio = carpeta.Configuracio();
-        var dades = new DadesDorreVelService(configuracio);
-        var pdf = new PresentacioPdfService(configuracio);
+        using var context = carpeta.Dispositiu(IPAddress.Loopback);
+        var dades = context.Services.GetRequiredService<DadesDorreVelService>();
+        var pdf = context.Services.GetRequiredService<PresentacioPdfService>();
         foreach (var nom in new[] { "Anna", "Joan", "Laia" })
             dades.GuardarArbitre(new Arbitre { Nom = nom });
         dades.GuardarPartit(PartitAmbSextets(arbitreSecundariId: 1));
 
-        using var context = new BunitContext();
-        context.Services.AddSingleton(configuracio).AddSingleton(dades).AddSingleton(pdf)
-            .AddSingleton<PerfilDorreVelService>().AddSingleton<SessioRemotaService>()
-            .AddScoped<SessioRemotaClientService>().AddScoped<DispositiuClientService>()
-            .AddSingleton<IHttpContextAccessor>(new HttpContextAccessor { HttpContext = new DefaultHttpContext { Connection = { RemoteIpAddress = IPAddress.Loopback } } });
         var pagina = context.Render<PresentacioPartit>(p => p.Add(x => x.IdPartit, 1));
 
         pagina.Find("button:contains('GENERAR PRESENTACIÓ PDF')").Click();
