@@ -842,7 +842,7 @@ public sealed class PartitStateService(
         return "";
     }
 
-    /// <summary>Writes the summary, history and observations TXT in Exports/partit_NNN and stores the match as finished; returns the message.</summary>
+    /// <summary>Writes the summary, history and observations TXT in Exports/partit_NNN and, once the match has ended, stores it as finished; returns the message.</summary>
     public string ExportarResum()
     {
         string carpeta;
@@ -855,17 +855,21 @@ public sealed class PartitStateService(
             carpeta = Path.Combine(configuracioCentral.Actual.CarpetaExports, $"partit_{partit.Id:000}");
             try
             {
+                var resultat = $"{NomEquipLocal} {estat.Local.Sets} - {estat.Visitant.Sets} {NomEquipVisitant}";
                 var desat = dades.BuscarPartitPerId(partit.Id) ?? partit;
-                desat.Finalitzat = true;
-                desat.DataFinalitzacio = DateTime.Now;
-                desat.ResultatFinal = $"{NomEquipLocal} {estat.Local.Sets} - {estat.Visitant.Sets} {NomEquipVisitant}";
-                desat.ResultatsSetsFinals = string.Join(", ", estat.ResultatsSets);
-                desat.DuradaFinal = DuradaPartitText;
+                if (estat.PartitAcabat)
+                {
+                    desat.Finalitzat = true;
+                    desat.DataFinalitzacio = DateTime.Now;
+                    desat.ResultatFinal = resultat;
+                    desat.ResultatsSetsFinals = string.Join(", ", estat.ResultatsSets);
+                    desat.DuradaFinal = DuradaPartitText;
+                }
                 desat.RutaResumExportat = carpeta;
                 partit = desat;
 
                 Directory.CreateDirectory(carpeta);
-                File.WriteAllText(Path.Combine(carpeta, "resum_partit.txt"), TextResum());
+                File.WriteAllText(Path.Combine(carpeta, "resum_partit.txt"), TextResum(resultat));
                 File.WriteAllText(Path.Combine(carpeta, "historial_accions.txt"), string.Join(Environment.NewLine, historial.AsEnumerable().Reverse()));
                 File.WriteAllText(Path.Combine(carpeta, "observacions_partit.txt"),
                     $"OBSERVACIONS DEL PARTIT{Environment.NewLine}{desat.Observacions}{Environment.NewLine}{Environment.NewLine}" +
@@ -887,7 +891,7 @@ public sealed class PartitStateService(
         return "Resum exportat a " + carpeta;
     }
 
-    private string TextResum()
+    private string TextResum(string resultat)
     {
         var p = partit!;
         var text = new StringBuilder();
@@ -897,7 +901,7 @@ public sealed class PartitStateService(
         text.AppendLine($"Data: {p.Data:dd/MM/yyyy} {p.Hora} · Pavelló: {p.Pavello}");
         text.AppendLine($"Àrbitres: {p.ArbitrePrincipalNom} / {p.ArbitreSecundariNom} · Anotador: {p.AnotadorNom}");
         text.AppendLine();
-        text.AppendLine($"Resultat: {p.ResultatFinal}{(estat.PartitAcabat ? "" : " (partit no acabat)")}");
+        text.AppendLine($"Resultat: {resultat}{(estat.PartitAcabat ? "" : " (partit no acabat)")}");
         for (int i = 0; i < estat.ResultatsSets.Count; i++)
             text.AppendLine($"Set {i + 1}: {estat.ResultatsSets[i]}{(i < estat.DuradesSets.Count ? $" ({estat.DuradesSets[i]})" : "")}");
         text.AppendLine($"Inici: {HoraIniciPartitText} · Final: {HoraFinalPartitText} · Durada: {DuradaPartitText}");

@@ -198,7 +198,7 @@ public sealed class PartitStateServiceTests : IDisposable
     }
 
     [Fact]
-    public void Exportar_el_resum_escriu_els_tres_fitxers_i_dona_el_partit_per_finalitzat()
+    public void Exportar_el_resum_escriu_els_tres_fitxers_i_nomes_el_partit_acabat_queda_finalitzat()
     {
         Comencar(serveiLocal: true);
         partit.SumarPuntLocal();
@@ -206,13 +206,20 @@ public sealed class PartitStateServiceTests : IDisposable
         partit.ExportarResum();
 
         var desat = dades.BuscarPartitPerId(dadesPartit.Id)!;
-        Assert.True(desat.Finalitzat);
-        Assert.Equal("CV LOCAL 0 - 0 CV VISITANT", desat.ResultatFinal);
+        Assert.False(desat.Finalitzat);
+        Assert.Equal("", desat.ResultatFinal);
         Assert.Equal(Path.Combine(configuracio.Actual.CarpetaExports, "partit_001"), desat.RutaResumExportat);
-        Assert.Contains("CV LOCAL - CV VISITANT", File.ReadAllText(Path.Combine(desat.RutaResumExportat, "resum_partit.txt")));
+        Assert.Contains("Resultat: CV LOCAL 0 - 0 CV VISITANT (partit no acabat)", File.ReadAllText(Path.Combine(desat.RutaResumExportat, "resum_partit.txt")));
         Assert.Contains("Punt CV LOCAL (1-0)", File.ReadAllText(Path.Combine(desat.RutaResumExportat, "historial_accions.txt")));
         Assert.True(File.Exists(Path.Combine(desat.RutaResumExportat, "observacions_partit.txt")));
         Assert.Contains(esdeveniments.Historial, r => r.Esdeveniment == EsdevenimentDorreVel.ExportarResumPartit);
+
+        Punts(true, 74);
+        partit.ExportarResum();
+
+        desat = dades.BuscarPartitPerId(dadesPartit.Id)!;
+        Assert.True(desat.Finalitzat);
+        Assert.Equal(("CV LOCAL 3 - 0 CV VISITANT", "25 - 0, 25 - 0, 25 - 0"), (desat.ResultatFinal, desat.ResultatsSetsFinals));
     }
 
     [Fact]
