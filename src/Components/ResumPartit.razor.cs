@@ -143,9 +143,14 @@ public partial class ResumPartit : IDisposable
 
     private void QuanCanviaSessio()
     {
-        // The session event can fire outside the renderer's context, so the re-render is
-        // marshalled through InvokeAsync; the returned task is deliberately not awaited.
-        _ = InvokeAsync(StateHasChanged);
+        // The session event can fire outside the renderer's context, so the access check, the
+        // load and the re-render are marshalled through InvokeAsync; the returned task is
+        // deliberately not awaited.
+        _ = InvokeAsync(() =>
+        {
+            OnParametersSet();
+            StateHasChanged();
+        });
     }
 
     public void Dispose()

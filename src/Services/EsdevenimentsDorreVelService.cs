@@ -313,19 +313,21 @@ public sealed class EsdevenimentsDorreVelService
 
             List<RegistreEsdevenimentDorreVel> copia;
 
+            // The copy and the write share the lock, so two saves never share the temp file and an
+            // older copy never replaces a newer one.
             lock (bloqueig)
             {
                 copia = historial.Select(CopiarRegistre).ToList();
+
+                var json = JsonSerializer.Serialize(copia, OpcionsJson);
+
+                // Writing to a temp file and then replacing the target means a crash mid-write
+                // leaves the previous file whole.
+                var tempPath = RutaHistorial + ".tmp";
+
+                File.WriteAllText(tempPath, json);
+                File.Move(tempPath, RutaHistorial, true);
             }
-
-            var json = JsonSerializer.Serialize(copia, OpcionsJson);
-
-            // Writing to a temp file and then replacing the target means a crash mid-write leaves
-            // the previous file whole.
-            var tempPath = RutaHistorial + ".tmp";
-
-            File.WriteAllText(tempPath, json);
-            File.Move(tempPath, RutaHistorial, true);
         }
         catch
         {

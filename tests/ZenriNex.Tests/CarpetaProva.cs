@@ -45,8 +45,17 @@ public sealed class CarpetaProva : IDisposable
             .AddSingleton<PerfilDorreVelService>().AddSingleton<CompanionService>().AddSingleton<EsdevenimentsDorreVelService>()
             .AddSingleton<ObsService>().AddSingleton<DadesDorreVelService>().AddSingleton<PresentacioPdfService>().AddSingleton<PartitStateService>()
             .AddScoped<DispositiuClientService>().AddScoped<SessioRemotaClientService>()
-            .AddSingleton<IHttpContextAccessor>(new HttpContextAccessor { HttpContext = new DefaultHttpContext { Connection = { RemoteIpAddress = ip } } });
+            .AddSingleton<IHttpContextAccessor>(new ConnexioFixa(new DefaultHttpContext { Connection = { RemoteIpAddress = ip } }));
         return context;
+    }
+
+    /// <summary>
+    /// Each device keeps its own connection: HttpContextAccessor keeps one in an AsyncLocal, so the
+    /// last device made would give its address to all of them.
+    /// </summary>
+    private sealed class ConnexioFixa(HttpContext connexio) : IHttpContextAccessor
+    {
+        public HttpContext? HttpContext { get => connexio; set { } }
     }
 
     public void Dispose() => Directory.Delete(Arrel, true);

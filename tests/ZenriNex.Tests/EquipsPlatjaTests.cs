@@ -1,5 +1,8 @@
+using System.Net;
+using Bunit;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
+using ZenriNex.Components.Pages;
 using ZenriNex.Models;
 using ZenriNex.Services;
 
@@ -46,5 +49,24 @@ public class EquipsPlatjaTests
         platja.EsborrarEquip(1);
         platja.GuardarEquip(new EquipPlatja { NomEquip = "Ones" });
         Assert.Equal("Ones", Assert.Single(platja.CarregarEquips()).NomEquip);
+    }
+
+    [Fact]
+    public void Una_categoria_desada_amb_camps_buits_a_null_no_trenca_la_validacio_de_duplicats()
+    {
+        using var carpeta = new CarpetaProva();
+        Directory.CreateDirectory(Path.Combine(carpeta.Arrel, "Dades"));
+        File.WriteAllText(Path.Combine(carpeta.Arrel, "Dades", "categories_platja.json"),
+            """[{ "Id": 1, "Nom": "Sub-18", "Format": 2, "Genere": null, "FranjaEdat": null }]""");
+        using var context = carpeta.Dispositiu(IPAddress.Loopback);
+        context.Services.AddSingleton<DadesPlatjaService>();
+        var pagina = context.Render<CategoriesPlatja>();
+
+        pagina.Find("button:contains('+ Nova categoria')").Click();
+        pagina.Find("input[placeholder^='Ex:']").Change("sub-18 ");
+        pagina.Find("button:contains('DESAR CATEGORIA')").Click();
+
+        Assert.Contains("Ja existeix una categoria igual", pagina.Markup);
+        Assert.Single(context.Services.GetRequiredService<DadesPlatjaService>().CarregarCategories());
     }
 }

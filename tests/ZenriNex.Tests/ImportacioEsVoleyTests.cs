@@ -1,5 +1,8 @@
 using System.Net;
+using Bunit;
 using Microsoft.Extensions.DependencyInjection;
+using ZenriNex.Components.Pages;
+using ZenriNex.Models;
 using ZenriNex.Services;
 
 namespace ZenriNex.Tests;
@@ -74,6 +77,36 @@ public class ImportacioEsVoleyTests
         Assert.Contains(resultat.Avisos, a => a.Contains("sense nom"));
         Assert.Contains(resultat.Avisos, a => a.Contains("capità"));
         Assert.Contains(resultat.Avisos, a => a.Contains("staff"));
+    }
+
+    [Fact]
+    public void Confirmar_la_substitucio_d_un_equip_no_val_per_a_un_altre_equip_coincident()
+    {
+        using var carpeta = new CarpetaProva();
+        using var context = carpeta.Dispositiu(IPAddress.Loopback);
+        context.Services.AddSingleton<ImportacioEquipEsVoleyService>();
+        context.Services.AddHttpClient(nameof(ImportacioEquipEsVoleyService)).ConfigurePrimaryHttpMessageHandler(() =>
+            new LlocProva(Pagina(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "esvoley", "equip.html")))));
+        var dades = context.Services.GetRequiredService<DadesDorreVelService>();
+        dades.GuardarEquip(new Equip { CodiEquip = "ALFA", NomEquip = "CV ALFA" });
+        dades.GuardarEquip(new Equip { CodiEquip = "BETA", NomEquip = "CV BETA" });
+        var pagina = context.Render<ImportarEsVoley>();
+        pagina.Find("input[type=url]").Change(Url);
+        pagina.Find("button:contains('ANALITZAR FITXA')").Click();
+
+        // The code is changed to ALFA's, its replacement confirmed, then the code changed to BETA's.
+        pagina.WaitForElement(".inline input").Change("ALFA");
+        pagina.Find(".actions button.main").Click();
+        pagina.Find(".confirm input").Change(true);
+        pagina.Find(".inline input").Change("BETA");
+        pagina.Find(".actions button.main").Click();
+
+        Assert.Contains("confirma la substitució", pagina.Find(".message").TextContent);
+        Assert.Equal(["CV ALFA", "CV BETA"], dades.CarregarEquips().Select(e => e.NomEquip));
+
+        pagina.Find(".confirm input").Change(true);
+        pagina.Find(".actions button.main").Click();
+        Assert.Equal(["CV ALFA", "CV Riu Clar"], dades.CarregarEquips().Select(e => e.NomEquip));
     }
 
     private sealed class LlocProva(Func<HttpResponseMessage> respondre) : HttpMessageHandler

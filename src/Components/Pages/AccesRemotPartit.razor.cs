@@ -562,9 +562,10 @@ public class AccesRemotPartit : ComponentBase, IDisposable
             {
                 // If the operator opened this page through the PC's LAN address rather than
                 // localhost, that host is one other devices on the network can already reach.
-                // Navegacio.Uri is absolute, so Host is never a relative fragment.
+                // Navegacio.Uri is absolute, so Host is never a relative fragment. The check reads
+                // IdnHost, which gives an IPv6 host without brackets, so [::1] counts as local.
                 var uriActual = new Uri(Navegacio.Uri);
-                if (!EsAdrecaLocalOInvalida(uriActual.Host))
+                if (!EsAdrecaLocalOInvalida(uriActual.IdnHost))
                     ip = uriActual.Host;
             }
 

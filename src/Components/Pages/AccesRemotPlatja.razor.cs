@@ -102,7 +102,7 @@ public partial class AccesRemotPlatja : IDisposable
             {
                 var uri = new Uri(Navegacio.Uri);
 
-                if (!EsAdrecaLocalOInvalida(uri.Host))
+                if (!EsAdrecaLocalOInvalida(uri.IdnHost))
                 {
                     ip = uri.Host;
                 }
@@ -220,11 +220,8 @@ public partial class AccesRemotPlatja : IDisposable
 
     public void Dispose()
     {
-        // Unsubscribes under the same condition OnInitialized used to subscribe, since
-        // unauthorised visits never attach the handler.
-        if (AccesAutoritzat)
-        {
-            EstatPlatja.OnStateChanged -= GestionarCanviEstat;
-        }
+        // Always unsubscribes: the profile in the query may have changed since OnInitialized, and
+        // removing a handler that unauthorised visits never attached does nothing.
+        EstatPlatja.OnStateChanged -= GestionarCanviEstat;
     }
 }

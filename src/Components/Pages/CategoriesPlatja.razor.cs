@@ -684,21 +684,22 @@ namespace ZenriNex.Components.Pages
             // and age band, each compared after trimming and ignoring case with ordinal rules. For
             // example, "Sènior " and "sènior" match, but "Senior" and "Sènior" do not, because
             // accents are not folded. Activa and Observacions play no part. A new category has Id
-            // 0, so it is compared against every loaded entry whose Id is not 0.
+            // 0, so it is compared against every loaded entry whose Id is not 0. A null field in
+            // the stored file counts as "", as it does in the editor copy.
             bool categoriaDuplicada =
                 categories.Any(c =>
                     c.Id != categoriaEditant.Id
                     && c.Format == categoriaEditant.Format
                     && string.Equals(
-                        c.Nom.Trim(),
+                        (c.Nom ?? "").Trim(),
                         categoriaEditant.Nom.Trim(),
                         StringComparison.OrdinalIgnoreCase)
                     && string.Equals(
-                        c.Genere.Trim(),
+                        (c.Genere ?? "").Trim(),
                         categoriaEditant.Genere.Trim(),
                         StringComparison.OrdinalIgnoreCase)
                     && string.Equals(
-                        c.FranjaEdat.Trim(),
+                        (c.FranjaEdat ?? "").Trim(),
                         categoriaEditant.FranjaEdat.Trim(),
                         StringComparison.OrdinalIgnoreCase));
 

@@ -1062,20 +1062,26 @@ namespace ZenriNex.Components.Pages
                 Directory.CreateDirectory(carpetaLogos);
 
                 var nomFitxerSegur = CrearNomFitxerLogoSegur(file.Name);
+
+                // A name already in the folder gets a number, so no logo another team uses is
+                // replaced: "escut.png" becomes "escut_2.png".
+                var nomBase = Path.GetFileNameWithoutExtension(nomFitxerSegur);
+                for (var n = 2; File.Exists(Path.Combine(carpetaLogos, nomFitxerSegur)); n++)
+                    nomFitxerSegur = nomBase + "_" + n + extensio;
+
                 var rutaDesti = Path.Combine(carpetaLogos, nomFitxerSegur);
 
-                // FileMode.Create replaces a file of the same name, so re-uploading a logo with
-                // the same sanitised name overwrites the earlier image. ObtenirVersioLogo's
-                // timestamp then changes the URL, so browsers fetch the new one.
+                // The upload is opened first: a file over MaxLogoBytes raises an exception there,
+                // which the catch below reports, before any file is created, and RutaEscut is left
+                // unchanged.
+                await using (var lectura = file.OpenReadStream(MaxLogoBytes))
                 await using (var stream = new FileStream(
                     rutaDesti,
                     FileMode.Create,
                     FileAccess.Write,
                     FileShare.None))
                 {
-                    // Reads at most MaxLogoBytes. A larger file raises an exception, which the
-                    // catch below reports, and RutaEscut is left unchanged.
-                    await file.OpenReadStream(MaxLogoBytes).CopyToAsync(stream);
+                    await lectura.CopyToAsync(stream);
                 }
 
                 equipEditant.RutaEscut = nomFitxerSegur;

@@ -121,9 +121,16 @@ public partial class EquipsPlatja
                 .Split(Path.GetInvalidFileNameChars().Append(' ').ToArray(), StringSplitOptions.RemoveEmptyEntries));
             nomFitxer = (nomFitxer.Length == 0 ? "logo" : nomFitxer) + extensio;
 
+            // As on the indoor page: a taken name gets a number, and a file too large is refused
+            // when the upload is opened, before anything is written.
+            var nomBase = Path.GetFileNameWithoutExtension(nomFitxer);
+            for (var n = 2; File.Exists(Path.Combine(DadesService.CarpetaLogos, nomFitxer)); n++)
+                nomFitxer = nomBase + "_" + n + extensio;
+
+            await using (var lectura = file.OpenReadStream(MaxLogoBytes))
             await using (var stream = new FileStream(Path.Combine(DadesService.CarpetaLogos, nomFitxer), FileMode.Create))
             {
-                await file.OpenReadStream(MaxLogoBytes).CopyToAsync(stream);
+                await lectura.CopyToAsync(stream);
             }
 
             equipEditant.RutaEscut = nomFitxer;

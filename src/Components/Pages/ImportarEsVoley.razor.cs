@@ -169,8 +169,13 @@ namespace ZenriNex.Components.Pages
 
             // The code and name can be edited in the form after analysis, and editing them does
             // not refresh the match. Looking it up again here means a newly colliding team sets
-            // EquipExistent, so PotGuardar fails until the replacement is confirmed.
+            // EquipExistent, and a confirmation given for another team is cleared, so PotGuardar
+            // fails until this replacement is confirmed.
+            var codiConfirmat = EquipExistent?.CodiEquip;
             ActualitzarEquipExistent();
+
+            if (EquipExistent?.CodiEquip != codiConfirmat)
+                ConfirmarSubstitucio = false;
 
             if (!PotGuardar)
             {

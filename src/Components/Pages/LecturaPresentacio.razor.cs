@@ -39,8 +39,8 @@ public class LecturaPresentacio : ComponentBase, IDisposable
         SessioClient.PerfilReservat == PerfilDorreVel.ControlTotal;
 
     /// <summary>
-    /// True when the occupied full-control session's device name contains this client's IP address,
-    /// ignoring case.
+    /// True when one of the " · " parts of the occupied full-control session's device label is this
+    /// client's IP address, ignoring case.
     /// </summary>
     private bool ControlTotalDelMateixDispositiu
     {
@@ -51,17 +51,18 @@ public class LecturaPresentacio : ComponentBase, IDisposable
                     x.Perfil == PerfilDorreVel.ControlTotal &&
                     x.Ocupada);
 
-            // A blank address has to return false before the search, because string.Contains("")
-            // is true for every string and would match any occupied session.
+            // A blank address returns false before the search, so no blank label part can match.
             if (control == null ||
                 string.IsNullOrWhiteSpace(DispositiuClient.AdrecaIp))
             {
                 return false;
             }
 
-            return control.NomDispositiu.Contains(
+            // The label is "name · IP · Sessió id" (see CrearEtiqueta); a whole part must match, so
+            // 192.168.1.1 is not taken for 192.168.1.10.
+            return control.NomDispositiu.Split(" · ").Contains(
                 DispositiuClient.AdrecaIp,
-                StringComparison.OrdinalIgnoreCase);
+                StringComparer.OrdinalIgnoreCase);
         }
     }
 
@@ -99,19 +100,23 @@ public class LecturaPresentacio : ComponentBase, IDisposable
 
     protected override void OnParametersSet()
     {
-        // The match is looked up only when access is granted, and only when parameters are set. A
-        // session event later re-renders the page but does not repeat this lookup.
+        // The match is looked up only when access is granted. A session event repeats this lookup,
+        // so access gained or lost later shows or clears the script.
         PartitActual = AccesLecturaAutoritzat
             ? DadesService.BuscarPartitPerId(IdPartit)
             : null;
     }
 
     /// <summary>
-    /// Session events can be raised outside the renderer's context, so the re-render is marshalled
-    /// through InvokeAsync.
+    /// Session events can be raised outside the renderer's context, so the lookup and re-render are
+    /// marshalled through InvokeAsync.
     /// </summary>
     private void QuanCanviaSessio() =>
-        InvokeAsync(StateHasChanged);
+        InvokeAsync(() =>
+        {
+            OnParametersSet();
+            StateHasChanged();
+        });
 
     /// <summary>
     /// Returns the default for null, empty or whitespace-only text, and otherwise the trimmed text.

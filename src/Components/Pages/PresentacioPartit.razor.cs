@@ -651,8 +651,15 @@ namespace ZenriNex.Components.Pages
         private void QuanCanviaSessio()
         {
             // Session changes can arrive outside the render thread, so the re-render is dispatched
-            // through InvokeAsync.
-            _ = InvokeAsync(StateHasChanged);
+            // through InvokeAsync. Access granted since the page was cleared loads the match;
+            // edits in a loaded match are kept.
+            _ = InvokeAsync(() =>
+            {
+                if (AccesPresentacioAutoritzat && PartitActual == null)
+                    Carregar();
+
+                StateHasChanged();
+            });
         }
         private void NetejarPantalla()
         {
