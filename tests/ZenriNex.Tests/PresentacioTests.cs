@@ -9,7 +9,7 @@ using ZenriNex.Services;
 namespace ZenriNex.Tests;
 
 /// <summary>
-/// The match pages a CONTROL TOTAL tablet opens, in bUnit's renderer: tablets on the LAN share the
+/// The pages a CONTROL TOTAL tablet opens, in bUnit's renderer: tablets on the LAN share the
 /// remote profiles, and the main PC is 127.0.0.1.
 /// </summary>
 public sealed class PresentacioTests : IDisposable
@@ -50,15 +50,21 @@ public sealed class PresentacioTests : IDisposable
     }
 
     [Fact]
-    public void La_preparacio_i_el_resum_carreguen_el_partit_quan_la_sessio_obte_el_control_despres()
+    public void Les_pagines_de_gestio_carreguen_les_dades_quan_la_sessio_obte_el_control_despres()
     {
+        var dades = new DadesDorreVelService(carpeta.Configuracio());
+        dades.GuardarEquip(new Equip { CodiEquip = "ALFA", NomEquip = "CV EQUIP ALFA" });
+        dades.GuardarArbitre(new Arbitre { Nom = "Marta", Cognoms = "Serra" });
         var altra = Tauleta("192.168.1.20");
         ReservarControl(altra);
         using var tauleta = Tauleta("192.168.1.10");
         tauleta.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().NavigateTo("/presentacio/1?perfil=control");
         var preparacio = tauleta.Render<PresentacioPartit>(p => p.Add(x => x.IdPartit, 1));
         var resum = tauleta.Render<ResumPartit>(p => p.Add(x => x.Id, 1));
+        var equips = tauleta.Render<Equips>();
+        var arbitres = tauleta.Render<Arbitres>();
         Assert.DoesNotContain("CV Alfa", preparacio.Markup);
+        Assert.DoesNotContain("CV EQUIP ALFA", equips.Markup);
 
         // The other tablet lets go, and this session takes CONTROL TOTAL from another page.
         altra.Dispose();
@@ -67,5 +73,7 @@ public sealed class PresentacioTests : IDisposable
         preparacio.WaitForAssertion(() => Assert.Contains("CV Alfa", preparacio.Markup));
         Assert.DoesNotContain("No s'ha trobat el partit", preparacio.Markup);
         resum.WaitForAssertion(() => Assert.Contains("CV Alfa vs CV Beta", resum.Markup));
+        equips.WaitForAssertion(() => Assert.Contains("CV EQUIP ALFA", equips.Markup));
+        arbitres.WaitForAssertion(() => Assert.Contains("Serra", arbitres.Markup));
     }
 }

@@ -122,8 +122,14 @@ public partial class Arbitres : IDisposable
     private void QuanCanviaSessio()
     {
         // Session changes may arrive outside the render context, so the re-render is marshalled
-        // through InvokeAsync.
-        _ = InvokeAsync(StateHasChanged);
+        // through InvokeAsync. Access granted since start-up prepares the list, as a retry does.
+        _ = InvokeAsync(() =>
+        {
+            if (AccesGestioAutoritzat && !PantallaPreparada)
+                PrepararPantallaAutoritzada();
+
+            StateHasChanged();
+        });
     }
 
     private void Carregar()

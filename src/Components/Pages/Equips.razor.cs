@@ -962,7 +962,16 @@ namespace ZenriNex.Components.Pages
         /// The handler runs on whatever thread the service raises the event on, so the re-render is
         /// marshalled through InvokeAsync. The returned task is discarded.
         /// </summary>
-        private void QuanCanviaSessio() { _ = InvokeAsync(StateHasChanged); }
+        private void QuanCanviaSessio()
+        {
+            // CONTROL TOTAL access granted since start-up loads the teams, as a retry does. MASTER
+            // had its access from the start, so its form in progress is never reset here.
+            _ = InvokeAsync(() =>
+            {
+                if (AccesGestioAutoritzat && !EsMaster && equips.Count == 0) CarregarEquipsPantalla();
+                StateHasChanged();
+            });
+        }
 
         private void CarregarEquipsPantalla()
         {
