@@ -62,17 +62,20 @@ public sealed class DirecteTests : IDisposable
         partit.ComencarPartit();
         var pagina = context.Render<Directe>();
 
-        pagina.Find("button.btn-panic").Click();
-        pagina.FindAll(".panic-modal input[type=number]")[0].Change("10");
-        pagina.FindAll(".panic-modal input[type=number]")[1].Change("12");
-        pagina.Find(".panic-modal input[placeholder='HH:mm:ss']").Change("25:99");
-        pagina.Find(".panic-aplicar").Click();
+        // The live clock re-renders the page each second, so each find and its event run in one
+        // turn of the renderer.
+        void Fer(Action accio) => pagina.InvokeAsync(accio).GetAwaiter().GetResult();
+        Fer(() => pagina.Find("button.btn-panic").Click());
+        Fer(() => pagina.FindAll(".panic-modal input[type=number]")[0].Change("10"));
+        Fer(() => pagina.FindAll(".panic-modal input[type=number]")[1].Change("12"));
+        Fer(() => pagina.Find(".panic-modal input[placeholder='HH:mm:ss']").Change("25:99"));
+        Fer(() => pagina.Find(".panic-aplicar").Click());
 
         Assert.Equal("Les hores han de tenir el format HH:mm:ss.", pagina.Find(".panic-missatge").TextContent);
         Assert.Equal(0, partit.PuntsLocal);
 
-        pagina.Find(".panic-modal input[placeholder='HH:mm:ss']").Change("12:00:00");
-        pagina.Find(".panic-aplicar").Click();
+        Fer(() => pagina.Find(".panic-modal input[placeholder='HH:mm:ss']").Change("12:00:00"));
+        Fer(() => pagina.Find(".panic-aplicar").Click());
 
         Assert.Empty(pagina.FindAll(".panic-modal"));
         Assert.Equal(["10", "12"], pagina.FindAll(".puntuacio-gran").Select(e => e.TextContent));
