@@ -5,11 +5,11 @@ namespace ZenriNex.Services;
 /// </summary>
 public enum EstatDiagnosticoDorreVel
 {
-    /// <summary>
-    /// Informatiu is 3, so ordering by value does not rank severity; compare members by name.
-    /// </summary>
     Correcte = 0,
     Avis = 1,
     Error = 2,
+    /// <summary>
+    /// Informatiu is 3, so ordering by value does not rank severity; compare members by name.
+    /// </summary>
     Informatiu = 3
 }

@@ -1,6 +1,3 @@
-using System.Net.NetworkInformation;
-using ZenriNex.Models;
-
 namespace ZenriNex.Services;
 
 /// <summary>
