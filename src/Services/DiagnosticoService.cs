@@ -5,7 +5,6 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text.Json;
-using ZenriNex.Models;
 
 namespace ZenriNex.Services;
 

@@ -1,32 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO.Compression;
-using System.IO.Pipes;
-using System.Net.Http;
-using System.Net.NetworkInformation;
-using System.Net.Sockets;
-using System.Net.WebSockets;
 using System.Security.Cryptography;
 using System.Text.Json;
 
-using ClosedXML.Excel;
-
 using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Forms;
-using Microsoft.AspNetCore.Components.Web;
-using Microsoft.JSInterop;
 
-using QRCoder;
-
-using ZenriNex.Models;
 using ZenriNex.Services;
-
-#pragma warning disable CS0414
-#pragma warning disable CS0649
-#pragma warning disable CS8618
-#pragma warning disable CS8602
-#pragma warning disable CS8625
-#pragma warning disable CS8632
 
 namespace ZenriNex.Components.Pages
 {
@@ -80,9 +60,9 @@ namespace ZenriNex.Components.Pages
             (AccionsCompanionDorreVel.Darrers10Punts, "Darrers 10 punts", PestanyaConfiguracio.Comuna),
         ];
 
-        [Inject] private ConfiguracioCentralService ConfiguracioCentral { get; set; }
-        [Inject] private DispositiuClientService DispositiuClient { get; set; }
-        [Inject] private PerfilDorreVelService PerfilService { get; set; }
+        [Inject] private ConfiguracioCentralService ConfiguracioCentral { get; set; } = default!;
+        [Inject] private DispositiuClientService DispositiuClient { get; set; } = default!;
+        [Inject] private PerfilDorreVelService PerfilService { get; set; } = default!;
 
         [Parameter, SupplyParameterFromQuery(Name = "perfil")]
         public string? Perfil { get; set; }

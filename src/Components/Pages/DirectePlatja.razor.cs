@@ -1,7 +1,4 @@
 using System;
-using Microsoft.AspNetCore.Components;
-using Microsoft.AspNetCore.Components.Web;
-using ZenriNex.Services;
 
 namespace ZenriNex.Components.Pages
 {

@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
-using System.Runtime.CompilerServices;
 using ZenriNex.Services;
 
 namespace ZenriNex.Components.Pages

@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Components;
-using ZenriNex.Models;
 using ZenriNex.Services;
 
 namespace ZenriNex.Components.Pages;
