@@ -269,13 +269,13 @@ public partial class PartitsPlatja
                 EstatPlatja.TancarPartitCarregat();
             CarregarPartits();
 
-            var segon =
+            var primer =
                 PartitsPreparats.FirstOrDefault() ??
                 PartitsFinalitzats.FirstOrDefault();
 
-            if (segon is not null)
+            if (primer is not null)
             {
-                EditarPartit(segon);
+                EditarPartit(primer);
             }
             else
             {

@@ -188,8 +188,8 @@ namespace ZenriNex.Components.Pages
             }
         }
 
-        private string rw(int pos) => PartitService.ObtenirJugadorBaseRotacioPanic(true, pos);
-        private string rx(int pos) => PartitService.ObtenirJugadorBaseRotacioPanic(false, pos);
+        private string JugadorBaseLocal(int pos) => PartitService.ObtenirJugadorBaseRotacioPanic(true, pos);
+        private string JugadorBaseVisitant(int pos) => PartitService.ObtenirJugadorBaseRotacioPanic(false, pos);
 
         private string ClasseCaixaJugador(string jugador)
             => PartitService.EsJugadorLliureVisual(jugador) ? "caixa-jugador lliure-pista" : "caixa-jugador";
@@ -399,8 +399,8 @@ namespace ZenriNex.Components.Pages
 
         private void ObrirModalSextet()
         {
-            sextetLocal = PistaBase(rw, posicionsSextet).Where(p => p.Value != "").ToDictionary();
-            sextetVisitant = PistaBase(rx, posicionsSextet).Where(p => p.Value != "").ToDictionary();
+            sextetLocal = PistaBase(JugadorBaseLocal, posicionsSextet).Where(p => p.Value != "").ToDictionary();
+            sextetVisitant = PistaBase(JugadorBaseVisitant, posicionsSextet).Where(p => p.Value != "").ToDictionary();
             tempSextetServeiLocal = PartitService.ServeiLocal;
             tempSextetLocalEsquerra = PartitService.LocalALesquerra;
             missatgeSextet = "";
@@ -505,8 +505,8 @@ namespace ZenriNex.Components.Pages
             panicObservacions = PartitService.Observacions;
             panicAplicarRotacio = false;
             panicProcessarLliures = true;
-            panicPistaLocal = PistaBase(rw, posicionsSextet);
-            panicPistaVisitant = PistaBase(rx, posicionsSextet);
+            panicPistaLocal = PistaBase(JugadorBaseLocal, posicionsSextet);
+            panicPistaVisitant = PistaBase(JugadorBaseVisitant, posicionsSextet);
             panicMissatge = "";
             mostrarModalPanic = true;
         }

@@ -1305,9 +1305,9 @@ namespace ZenriNex.Components.Pages
                 staffEditant.Numero = ObtenirProperNumeroStaff();
             }
 
-            staffEditant.Nom = AixoEnMajuscules(staffEditant.Nom);
-            staffEditant.Cognoms = AixoEnMajuscules(staffEditant.Cognoms);
-            staffEditant.Observacions = AixoEnMajuscules(staffEditant.Observacions);
+            staffEditant.Nom = EnMajuscules(staffEditant.Nom);
+            staffEditant.Cognoms = EnMajuscules(staffEditant.Cognoms);
+            staffEditant.Observacions = EnMajuscules(staffEditant.Observacions);
 
             var staff = CopiarStaff(staffEditant);
 
@@ -1412,9 +1412,9 @@ namespace ZenriNex.Components.Pages
                 jugadorEditant.Dorsal = jugadorEditant.Numero.ToString();
             }
 
-            jugadorEditant.Nom = AixoEnMajuscules(jugadorEditant.Nom);
-            jugadorEditant.Cognoms = AixoEnMajuscules(jugadorEditant.Cognoms);
-            jugadorEditant.Dorsal = AixoEnMajuscules(jugadorEditant.Dorsal);
+            jugadorEditant.Nom = EnMajuscules(jugadorEditant.Nom);
+            jugadorEditant.Cognoms = EnMajuscules(jugadorEditant.Cognoms);
+            jugadorEditant.Dorsal = EnMajuscules(jugadorEditant.Dorsal);
 
             var jugador = CopiarJugador(jugadorEditant);
 
@@ -1674,22 +1674,22 @@ namespace ZenriNex.Components.Pages
 
         private void NormalitzarTextosEquip()
         {
-            equipEditant.NomEquip = AixoEnMajuscules(equipEditant.NomEquip);
-            equipEditant.CodiEquip = AixoEnMajuscules(equipEditant.CodiEquip);
+            equipEditant.NomEquip = EnMajuscules(equipEditant.NomEquip);
+            equipEditant.CodiEquip = EnMajuscules(equipEditant.CodiEquip);
             equipEditant.RutaEscut = NormalitzarLogoGuardat(equipEditant.RutaEscut);
 
             foreach (var jugador in equipEditant.Jugadors)
             {
-                jugador.Nom = AixoEnMajuscules(jugador.Nom);
-                jugador.Cognoms = AixoEnMajuscules(jugador.Cognoms);
-                jugador.Dorsal = AixoEnMajuscules(jugador.Dorsal);
+                jugador.Nom = EnMajuscules(jugador.Nom);
+                jugador.Cognoms = EnMajuscules(jugador.Cognoms);
+                jugador.Dorsal = EnMajuscules(jugador.Dorsal);
             }
 
             foreach (var staff in equipEditant.StaffTecnic)
             {
-                staff.Nom = AixoEnMajuscules(staff.Nom);
-                staff.Cognoms = AixoEnMajuscules(staff.Cognoms);
-                staff.Observacions = AixoEnMajuscules(staff.Observacions);
+                staff.Nom = EnMajuscules(staff.Nom);
+                staff.Cognoms = EnMajuscules(staff.Cognoms);
+                staff.Observacions = EnMajuscules(staff.Observacions);
             }
         }
 
@@ -1698,7 +1698,7 @@ namespace ZenriNex.Components.Pages
         /// " gives "MARTA PUIG". Running it twice gives the same result, so fields uppercased on
         /// the inline save are unaffected by the team save.
         /// </summary>
-        private static string AixoEnMajuscules(string? text)
+        private static string EnMajuscules(string? text)
         {
             if (string.IsNullOrWhiteSpace(text))
             {

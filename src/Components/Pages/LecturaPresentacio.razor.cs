@@ -122,7 +122,7 @@ public class LecturaPresentacio : ComponentBase, IDisposable
     /// Returns the default for null, empty or whitespace-only text, and otherwise the trimmed text.
     /// For example, "  Joan " becomes "Joan" and "   " becomes the default.
     /// </summary>
-    private static string T(
+    private static string Text(
         string? valor,
         string defecte) =>
         string.IsNullOrWhiteSpace(valor)
@@ -134,7 +134,7 @@ public class LecturaPresentacio : ComponentBase, IDisposable
     /// any letter case drops the title. For example, (null, "Anna") gives "Anna" because the
     /// leading space is trimmed, and ("Sr.", null) gives "Sr. PENDENT".
     /// </summary>
-    private static string P(
+    private static string Persona(
         string? tractament,
         string? nom)
     {
@@ -144,9 +144,9 @@ public class LecturaPresentacio : ComponentBase, IDisposable
                 "Sense tractament",
                 StringComparison.OrdinalIgnoreCase)
                 ? ""
-                : T(tractament, "");
+                : Text(tractament, "");
 
-        return $"{tractamentBo} {T(nom, "PENDENT")}".Trim();
+        return $"{tractamentBo} {Text(nom, "PENDENT")}".Trim();
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -248,7 +248,7 @@ public class LecturaPresentacio : ComponentBase, IDisposable
             builder.OpenElement(34, "p");
             builder.AddMarkupContent(35, "\n                    Benvinguts. Esperem gaudir del partit de la\n                    ");
             builder.OpenElement(36, "b");
-            builder.AddContent(37, T(partit.Jornada, "jornada"));
+            builder.AddContent(37, Text(partit.Jornada, "jornada"));
             builder.CloseElement();
             builder.AddMarkupContent(38, " que tindrem aquesta tarda:\n                    el nostre ");
             builder.OpenElement(39, "b");
@@ -353,12 +353,12 @@ public class LecturaPresentacio : ComponentBase, IDisposable
         builder.AddMarkupContent(seq + 4, ", la seva persona\n                    capitana amb el número\n                    ");
         builder.OpenElement(seq + 5, "b");
         // The shirt number falls back to "-" when it is blank.
-        builder.AddContent(seq + 6, T(dorsalCapita, "-"));
+        builder.AddContent(seq + 6, Text(dorsalCapita, "-"));
         builder.CloseElement();
         builder.AddMarkupContent(seq + 7, ",\n                    ");
-        builder.AddContent(seq + 8, P(tractamentCapita, nomCapita));
+        builder.AddContent(seq + 8, Persona(tractamentCapita, nomCapita));
         builder.AddMarkupContent(seq + 9, ",\n                    i el seu entrenador o entrenadora,\n                    ");
-        builder.AddContent(seq + 10, P(tractamentEntrenador, nomEntrenador));
+        builder.AddContent(seq + 10, Persona(tractamentEntrenador, nomEntrenador));
         builder.AddMarkupContent(seq + 11, ".\n                ");
         builder.CloseElement();
     }
@@ -377,7 +377,7 @@ public class LecturaPresentacio : ComponentBase, IDisposable
         builder.OpenElement(seq, "p");
         builder.AddMarkupContent(seq + 1, "\n                    " + rol + "\n                    ");
         builder.OpenElement(seq + 2, "b");
-        builder.AddContent(seq + 3, P(tractament, nom));
+        builder.AddContent(seq + 3, Persona(tractament, nom));
         builder.CloseElement();
         builder.AddMarkupContent(seq + 4, ".\n                ");
         builder.CloseElement();
