@@ -7,7 +7,7 @@ namespace ZenriNex.Components.Pages
 {
     public partial class Directe : ComponentBase, IDisposable
     {
-        // ?? CONTROL DEL MODAL DE CONFIGURACIÓ
+        // CONTROL DEL MODAL DE CONFIGURACIÓ
         private bool mostrarModalConfiguracio = false;
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace ZenriNex.Components.Pages
         /// </summary>
         private bool panicAplicarRotacio = false;
 
-        // ?? MODAL REASSIGNACIÓ DE GUARISME / ARBITRE
+        // MODAL REASSIGNACIÓ DE LLIURE
         private bool mostrarModalReassignacio = false;
         private bool reassignacioAutoritzacioArbitral = false;
         private bool reassignacioSamarretaContrastada = false;

@@ -2529,7 +2529,7 @@ tr:last-child td {
         height: 140px;
     }
 }
-/* MARCA ONA ESPORTIVA - PALETA LOGO V1 */
+/* MARCA ONA ESPORTIVA - PALETA LOGO */
 :root {
     --brand-dark: #062744;
     --brand-navy: #07111f;
