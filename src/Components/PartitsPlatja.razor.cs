@@ -409,7 +409,7 @@ public partial class PartitsPlatja
                 equipVisitant);
 
             // Navigates without forcing a full page load.
-            Navegacio.NavigateTo("/platja/directe", false, false);
+            Navegacio.NavigateTo("/platja/directe");
         }
         catch (Exception ex)
         {

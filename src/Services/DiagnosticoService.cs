@@ -157,8 +157,7 @@ public sealed class DiagnosticoService
 
             try
             {
-                var detectat = processos.Count > 0;
-                return detectat
+                return processos.Count > 0
                     ? Correcte("OBS", "Programa OBS", "OBS està obert en aquest PC.", $"Processos detectats: {processos.Count}.", "EN EXECUCIÓ")
                     : Avis("OBS", "Programa OBS", "OBS no està obert ara mateix.", "No és un error si el diagnòstic s'ha executat fora d'una retransmissió.", "ATURAT");
             }

@@ -386,46 +386,46 @@ public sealed class EsdevenimentsDorreVelService
     {
         return esdeveniment switch
         {
-            EsdevenimentDorreVel.IniciPartit => "inici_partit",
-            EsdevenimentDorreVel.FinalSet => "final_set",
-            EsdevenimentDorreVel.FinalPartit => "final_partit",
+            EsdevenimentDorreVel.IniciPartit => AccionsCompanionDorreVel.IniciPartit,
+            EsdevenimentDorreVel.FinalSet => AccionsCompanionDorreVel.FinalSet,
+            EsdevenimentDorreVel.FinalPartit => AccionsCompanionDorreVel.FinalPartit,
 
-            EsdevenimentDorreVel.ExportarResumPartit => "exportar_resum_partit",
+            EsdevenimentDorreVel.ExportarResumPartit => AccionsCompanionDorreVel.ExportarResumPartit,
 
-            EsdevenimentDorreVel.TempsMortLocal => "temps_mort_local",
-            EsdevenimentDorreVel.TempsMortVisitant => "temps_mort_visitant",
+            EsdevenimentDorreVel.TempsMortLocal => AccionsCompanionDorreVel.TempsMortLocal,
+            EsdevenimentDorreVel.TempsMortVisitant => AccionsCompanionDorreVel.TempsMortVisitant,
 
-            EsdevenimentDorreVel.SetPointLocal => "set_point_local",
-            EsdevenimentDorreVel.SetPointVisitant => "set_point_visitant",
+            EsdevenimentDorreVel.SetPointLocal => AccionsCompanionDorreVel.SetPointLocal,
+            EsdevenimentDorreVel.SetPointVisitant => AccionsCompanionDorreVel.SetPointVisitant,
 
-            EsdevenimentDorreVel.MatchPointLocal => "match_point_local",
-            EsdevenimentDorreVel.MatchPointVisitant => "match_point_visitant",
+            EsdevenimentDorreVel.MatchPointLocal => AccionsCompanionDorreVel.MatchPointLocal,
+            EsdevenimentDorreVel.MatchPointVisitant => AccionsCompanionDorreVel.MatchPointVisitant,
 
-            EsdevenimentDorreVel.SetGuanyatLocal => "set_guanyat_local",
-            EsdevenimentDorreVel.SetGuanyatVisitant => "set_guanyat_visitant",
+            EsdevenimentDorreVel.SetGuanyatLocal => AccionsCompanionDorreVel.SetGuanyatLocal,
+            EsdevenimentDorreVel.SetGuanyatVisitant => AccionsCompanionDorreVel.SetGuanyatVisitant,
 
-            EsdevenimentDorreVel.PartitGuanyatLocal => "partit_guanyat_local",
-            EsdevenimentDorreVel.PartitGuanyatVisitant => "partit_guanyat_visitant",
+            EsdevenimentDorreVel.PartitGuanyatLocal => AccionsCompanionDorreVel.PartitGuanyatLocal,
+            EsdevenimentDorreVel.PartitGuanyatVisitant => AccionsCompanionDorreVel.PartitGuanyatVisitant,
 
-            EsdevenimentDorreVel.CanviSimpleLocal => "canvi_simple_local",
-            EsdevenimentDorreVel.CanviDobleLocal => "canvi_doble_local",
-            EsdevenimentDorreVel.CanviSimpleVisitant => "canvi_simple_visitant",
-            EsdevenimentDorreVel.CanviDobleVisitant => "canvi_doble_visitant",
+            EsdevenimentDorreVel.CanviSimpleLocal => AccionsCompanionDorreVel.CanviSimpleLocal,
+            EsdevenimentDorreVel.CanviDobleLocal => AccionsCompanionDorreVel.CanviDobleLocal,
+            EsdevenimentDorreVel.CanviSimpleVisitant => AccionsCompanionDorreVel.CanviSimpleVisitant,
+            EsdevenimentDorreVel.CanviDobleVisitant => AccionsCompanionDorreVel.CanviDobleVisitant,
 
-            EsdevenimentDorreVel.ErrorServeiLocal => "error_servei_local",
-            EsdevenimentDorreVel.ErrorServeiVisitant => "error_servei_visitant",
+            EsdevenimentDorreVel.ErrorServeiLocal => AccionsCompanionDorreVel.ErrorServeiLocal,
+            EsdevenimentDorreVel.ErrorServeiVisitant => AccionsCompanionDorreVel.ErrorServeiVisitant,
 
-            EsdevenimentDorreVel.ReassignacioLliure => "reassignacio_lliure",
+            EsdevenimentDorreVel.ReassignacioLliure => AccionsCompanionDorreVel.ReassignacioLliure,
 
-            EsdevenimentDorreVel.CanviCampPlatja => "canvi_camp_platja",
+            EsdevenimentDorreVel.CanviCampPlatja => AccionsCompanionDorreVel.CanviCampPlatja,
 
-            EsdevenimentDorreVel.MillorJugada => "millor_jugada",
+            EsdevenimentDorreVel.MillorJugada => AccionsCompanionDorreVel.MillorJugada,
 
-            EsdevenimentDorreVel.PuntMurri => "punt_murri",
+            EsdevenimentDorreVel.PuntMurri => AccionsCompanionDorreVel.PuntMurri,
 
-            EsdevenimentDorreVel.MomentClau => "moment_clau",
+            EsdevenimentDorreVel.MomentClau => AccionsCompanionDorreVel.MomentClau,
 
-            EsdevenimentDorreVel.Darrers10Punts => "darrers_10_punts",
+            EsdevenimentDorreVel.Darrers10Punts => AccionsCompanionDorreVel.Darrers10Punts,
 
             _ => "",
         };

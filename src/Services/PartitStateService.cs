@@ -657,7 +657,7 @@ public sealed class PartitStateService(
             {
                 if (previst != "" && (posicio is 5 or 6 || (posicio == 1 && !serveix)))
                 {
-                    if (previst != "" && previst != lliure)
+                    if (previst != lliure)
                     {
                         equip.Pista[posicio] = previst;
                         MourLliure($"{NomEquip(local)}: entra el lliure {ObtenirTextCanviJugador(previst)} per {ObtenirTextCanviJugador(lliure)} (P{posicio})");

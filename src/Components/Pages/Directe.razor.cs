@@ -116,7 +116,7 @@ namespace ZenriNex.Components.Pages
             // The press happens only after the change is recorded, so a controller failure can never
             // undo or block the substitution.
             if (fet)
-                await DispararAccioCompanionAsync(eraDobleCanvi ? "canvi_doble_local" : "canvi_simple_local");
+                await DispararAccioCompanionAsync(eraDobleCanvi ? AccionsCompanionDorreVel.CanviDobleLocal : AccionsCompanionDorreVel.CanviSimpleLocal);
         }
 
         private async Task FerCanviVisitant()
@@ -136,7 +136,7 @@ namespace ZenriNex.Components.Pages
             dobleVisitant = false;
 
             if (fet)
-                await DispararAccioCompanionAsync(eraDobleCanvi ? "canvi_doble_visitant" : "canvi_simple_visitant");
+                await DispararAccioCompanionAsync(eraDobleCanvi ? AccionsCompanionDorreVel.CanviDobleVisitant : AccionsCompanionDorreVel.CanviSimpleVisitant);
         }
 
         private async Task DispararAccioCompanionAsync(string accioId)

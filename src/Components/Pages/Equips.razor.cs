@@ -903,13 +903,13 @@ namespace ZenriNex.Components.Pages
             // nor replaces the history entry.
             if (PerfilActual == PerfilDorreVel.Marcador)
             {
-                Navegacio.NavigateTo("/directe?perfil=marcador", false, false);
+                Navegacio.NavigateTo("/directe?perfil=marcador");
                 return;
             }
 
             if (PerfilActual == PerfilDorreVel.Canvis)
             {
-                Navegacio.NavigateTo("/directe?perfil=canvis", false, false);
+                Navegacio.NavigateTo("/directe?perfil=canvis");
                 return;
             }
 

@@ -80,11 +80,9 @@ namespace ZenriNex.Components.Pages
 
             try
             {
-                var importacio =
+                Resultat =
                     await Importador
                         .LlegirEquipAsync(Url);
-
-                Resultat = importacio;
 
                 // Resultat stays set on failure, so the review section shows the error, and
                 // PotGuardar remains false.
@@ -108,10 +106,10 @@ namespace ZenriNex.Components.Pages
                 ActualitzarEquipExistent();
 
                 Missatge =
-                    $"Fitxa llegida: " +
+                    "Fitxa llegida: " +
                     $"{Resultat.Equip.Jugadors.Count} jugador/es i " +
                     $"{Resultat.Equip.StaffTecnic.Count} " +
-                    $"membre/s del staff. Encara no s’ha guardat res.";
+                    "membre/s del staff. Encara no s’ha guardat res.";
 
                 TipusMissatge = "ok";
             }
