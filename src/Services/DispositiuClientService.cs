@@ -24,7 +24,7 @@ public sealed class DispositiuClientService
     public bool EsPcPrincipal => configuracioCentral.EsPcPrincipal(AdrecaIp);
 
     public DispositiuClientService(
-        Microsoft.AspNetCore.Http.IHttpContextAccessor httpContextAccessor,
+        IHttpContextAccessor httpContextAccessor,
         ConfiguracioCentralService configuracioCentral
     )
     {

@@ -1,3 +1,5 @@
+using ZenriNex.Models;
+
 namespace ZenriNex.Services
 {
     /// <summary>
@@ -7,14 +9,14 @@ namespace ZenriNex.Services
     public sealed record ResultatReservaSessio(bool Autoritzat,
         string? Missatge,
         EstatSessioRemota Sessio);
-    public sealed record EstatSessioRemota(ZenriNex.Models.PerfilDorreVel Perfil,
+    public sealed record EstatSessioRemota(PerfilDorreVel Perfil,
         bool Ocupada,
         string? IdSessio,
         string? NomDispositiu,
         DateTimeOffset? IniciUtc,
         DateTimeOffset? DarreraActivitatUtc)
     {
-        public static EstatSessioRemota Lliure(ZenriNex.Models.PerfilDorreVel perfil)
+        public static EstatSessioRemota Lliure(PerfilDorreVel perfil)
         {
             // A free slot carries empty strings, not null, for the session id and device name, so
             // a check for a free session has to test Ocupada or empty text rather than null.
